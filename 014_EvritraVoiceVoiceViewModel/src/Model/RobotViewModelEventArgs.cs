@@ -1,0 +1,13 @@
+using System;
+
+namespace Evritra.Voice.VoiceViewModel.Model
+{
+    /// <summary>
+    /// Event payload whose Data object is interpreted according to Type.
+    /// </summary>
+    public class RobotViewModelEventArgs : EventArgs
+    {
+        public RobotViewModelEventType Type { get; set; }
+        public object Data { get; set; }
+    }
+}
