@@ -663,7 +663,7 @@ namespace Evritra.Voice.ActionEngine
                     return new Tuple<ProcessResult, string>(ProcessResult.Error, SpeechStrings.AIMeeting_Reject);
                 }
                 //initialise resource of Localization
-                CurrentCulture = Localization.UIAutomation.GetAppLang.GetOffice16Language();
+                CurrentCulture = GetAppLang.GetOffice16Language();
                 // Only the first value of each property is used. A missing key yields null.
                 var date = dccsData?.Properties?.FirstOrDefault(x => x.Key.Equals(PropertyNames.Date, StringComparison.OrdinalIgnoreCase))?.Values?[0];
                 var time = dccsData?.Properties?.FirstOrDefault(x => x.Key.Equals(PropertyNames.Time, StringComparison.OrdinalIgnoreCase))?.Values?[0];

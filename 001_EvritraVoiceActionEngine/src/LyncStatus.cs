@@ -10,6 +10,7 @@ namespace Evritra.Voice.ActionEngine
         TeleConference = 0,
         AnswerCall = 1,
         NotAvailable = 2,
+        NotRunning = NotAvailable,
         OtherState = 3
     }
 }

@@ -15,6 +15,7 @@ using Evritra.Voice.DataModels;
 using Evritra.Voice.DataModels.Names;
 using Evritra.Voice.Localization.Skills;
 using Newtonsoft.Json;
+using Native = Evritra.Voice.ActionEngine.Native;
 
 namespace Evritra.Voice.Client.SkillModules.Modules
 {

@@ -3,6 +3,7 @@ using Evritra.Voice.Common;
 using Evritra.Voice.DataModels;
 using Evritra.Voice.Localization.Skills;
 using Newtonsoft.Json;
+using DesktopSettings = Evritra.Voice.ActionEngine.DesktopSettings;
 
 namespace Evritra.Voice.Client.SkillModules.Modules
 {

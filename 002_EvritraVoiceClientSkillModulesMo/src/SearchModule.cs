@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using Evritra.Voice.DataModels;
 using Evritra.Voice.Common;
+using Names = Evritra.Voice.DataModels.Names;
 
 namespace Evritra.Voice.Client.SkillModules.Modules
 {

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Evritra.Voice.ModulePlugin
 {
-    class ServerMessageController
+    public class ServerMessageController
     {
         public MessageEventHanler MessageEvent;
         public NotifyEventHanler NotifyEvent;
@@ -32,6 +32,7 @@ namespace Evritra.Voice.ModulePlugin
             _clientList = new Dictionary<Common.ClientType, ClientContext>();
             _isLaunchableList = new Dictionary<Common.ClientType, EventWaitHandle>
             {
+                { Common.ClientType.FloatingPoint, new EventWaitHandle(false, EventResetMode.ManualReset) },
                 { Common.ClientType.Kuwo, new EventWaitHandle(false, EventResetMode.ManualReset) }
             };
         }
@@ -70,6 +71,15 @@ namespace Evritra.Voice.ModulePlugin
         public void Uninitial()
         {
             ChannelServer.Instance.StopChannel();
+            lock (_clientList)
+            {
+                foreach (ClientContext ctx in _clientList.Values)
+                {
+                    ctx.IsConnectExit = true;
+                    ctx.Client?.Close();
+                }
+                _clientList.Clear();
+            }
             ChannelServer.Instance.ChannelNotifyEvent -= OnChannelNotifyEvent;
             ChannelServer.Instance.ChannelMessageEvent -= OnChannelMessageEvent;
         }
@@ -147,11 +157,13 @@ namespace Evritra.Voice.ModulePlugin
             try
             {
                 JObject dataObj = JObject.Parse(message);
-                string msg = dataObj["msg"].ToString();
-                string cmd = dataObj["command"].ToString();
+                // Only the register request is spelled in lower case; a ClientMessage has Msg and
+                // Command and goes on to MessageEvent.
+                string msg = dataObj["msg"]?.ToString();
+                string cmd = dataObj["command"]?.ToString();
 
-                if (msg.Equals("connect") 
-                    && cmd.Equals("register"))
+                if ("connect".Equals(msg) 
+                    && "register".Equals(cmd))
                 {
                     lock (_clientList)
                     {

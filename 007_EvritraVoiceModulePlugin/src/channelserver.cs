@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 
 using Evritra.Voice.Common;
+using Evritra.Voice.Message;
 
 
 namespace Evritra.Voice.ModulePlugin

@@ -53,6 +53,18 @@ namespace Evritra.Voice.ModulePlugin
             return ServerMessageController.Instance.SendMessage(message, clienttype, callback, isNeedLaunch, parameter);
         }
 
+        /// <summary>
+        /// Answer a client's request
+        /// </summary>
+        /// <param name="message">message</param>
+        /// <param name="clienttype">the client that sent the request</param>
+        /// <param name="serialnum">serial number of the request</param>
+        /// <returns>if success return true, if fail return false</returns>
+        public bool ResponseMessage(string message, ClientType clienttype, UInt16 serialnum)
+        {
+            return ServerMessageController.Instance.ResponseMessage(message, clienttype, serialnum);
+        }
+
         private void OnClientMessage(ClientType clienttype, string message, UInt16 serialnum)
         {
             Logger.Instance.Info(ClassName, "OnClientMessage", "ClientType: {0}, Serialnum: {1}, Message: {2}", clienttype.ToString(), serialnum, message);

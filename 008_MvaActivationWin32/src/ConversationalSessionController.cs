@@ -67,7 +67,7 @@ namespace MvaActivation.Win32
             {
                 if (_session == null)
                 {
-                    _session = ConversationalAgentSession.GetCurrentSessionSync();
+                    _session = GetCurrentSession();
                 }
 
                 if (_session != null)
@@ -202,7 +202,7 @@ namespace MvaActivation.Win32
 
             if (_session == null)
             {
-                _session = ConversationalAgentSession.GetCurrentSessionSync();
+                _session = GetCurrentSession();
             }
             if (_session == null)
             {
@@ -255,7 +255,7 @@ namespace MvaActivation.Win32
 
             if (_session == null)
             {
-                _session = ConversationalAgentSession.GetCurrentSessionSync();
+                _session = GetCurrentSession();
             }
             if (_session == null)
             {
@@ -348,6 +348,22 @@ namespace MvaActivation.Win32
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Takes the current session with its events attached, so a detected keyword or an
+        /// interruption reaches ActivationEvent.
+        /// </summary>
+        private ConversationalAgentSession GetCurrentSession()
+        {
+            var session = ConversationalAgentSession.GetCurrentSessionSync();
+            if (session != null)
+            {
+                session.SignalDetected += SignalDetectedEventReceived;
+                session.SessionInterrupted += SessionInterruptedEventReceived;
+                session.SystemStateChanged += SystemStateChangedEventReceived;
+            }
+            return session;
         }
 
         private bool IsHwkws()

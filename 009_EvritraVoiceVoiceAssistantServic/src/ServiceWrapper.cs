@@ -34,7 +34,7 @@ namespace Evritra.Voice.VoiceAssistantService
         public delegate void ServiceCtrlCallback(
                                   uint dwCtrl,
                                   uint eventType,
-                                  [Out][MarshalAs(UnmanagedType.LPWStr)] string msg);
+                                  [MarshalAs(UnmanagedType.LPWStr)] string msg);
 
         [DllImport("ServiceAgent.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.UseDllDirectoryForDependencies)]

@@ -7,7 +7,8 @@ namespace Evritra.Voice.VoiceSpeechService
     {
         None,
         Microsoft,
-        LCUI
+        LCUI,
+        EvritraCloud = LCUI,
     }
 
     public enum AudioInputMode
@@ -19,6 +20,7 @@ namespace Evritra.Voice.VoiceSpeechService
         AUDIO_INPUT_WAVEIN,
         AUDIO_INPUT_SPEECHMODE,
         AUDIO_INPUT_BOTH,
+        AUDIO_INPUT_INVALID,
     }
 
     public enum AudioEventType

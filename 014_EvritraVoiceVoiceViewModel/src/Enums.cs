@@ -182,7 +182,12 @@ namespace Evritra.Voice.VoiceViewModel
         [EnumMember]
         Pink = 4,
         [EnumMember]
-        Yellow = 5
+        Yellow = 5,
+        // The subtitle window names two of the colours shorter; each name keeps the one value.
+        [EnumMember]
+        Sky = BlueSky,
+        [EnumMember]
+        Gray = SilverGray
     }
 
     /// <summary>

@@ -23,6 +23,7 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
         public enum BeamformingMode
         {
             Unknown = 0,
+            Unavailable = Unknown,
             Normal = 1,
             OnlyMyVoice = 2,
             Multiple = 3,

@@ -13,7 +13,10 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
             OnlyComputer =  1,
             Mirror =        2,
             Extend =        4,
-            OnlyProjector = 8
+            OnlyProjector = 8,
+            PCScreenOnly = OnlyComputer,
+            Duplicate = Mirror,
+            SecondScreenOnly = OnlyProjector
         }
 
         /// <summary>

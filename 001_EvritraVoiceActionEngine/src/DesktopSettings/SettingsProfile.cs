@@ -262,7 +262,7 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
             }
             if (MicrophoneOnOffValue != null && MicrophoneOnOffSet)
             {
-                AudioDevices.MicrophoneToggle(!(bool)MicrophoneOnOffValue);
+                AudioDevices.MicrophoneToggle((bool)MicrophoneOnOffValue);
             }
             if (MicrophoneBeamformingValue != null && MicrophoneBeamformingSet)
             {

@@ -194,7 +194,10 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
             UnableToFindEnableButton,
             UnableToFindDisableButton,
             UnableToInvokeEnableButton,
-            UnableToInvokeDisableButton
+            UnableToInvokeDisableButton,
+            SetSuccess = Success,
+            RedundantSetOn = AlreadyEnabled,
+            RedundantSetOff = AlreadyDisabled
         }
     }
 }

@@ -155,7 +155,7 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
             var taskbarPanePropertyCondition = UIAHelper.Automation.CreatePropertyConditionEx(
                 (int)UIAutomationPropertyType.UIA_NamePropertyId,
                 AutomationResource.GetString("WindowsPowerMode_Taskbar", CurrentCulture),
-                (int)PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
+                PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
 
             taskbarPaneCondition = UIAHelper.Automation.CreateAndCondition(
                 UIAHelper.conditionPane,
@@ -164,12 +164,12 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
             var overflowPropertyCondition = UIAHelper.Automation.CreatePropertyConditionEx(
                 (int)UIAutomationPropertyType.UIA_NamePropertyId, 
                 AutomationResource.GetString("WindowsPowerMode_OverflowPane", CurrentCulture), 
-                (int)PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
+                PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
 
             var overflowClassNameCondition = UIAHelper.Automation.CreatePropertyConditionEx(
                 (int)UIAutomationPropertyType.UIA_ClassNamePropertyId,
                 WindowsPowerModeController.NotifyIconOverflowPaneClassName,
-                (int)PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
+                PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
 
             // A pane matches by localized name or by class name. A pane whose title does not match
             // the resource is still found by its class.
@@ -182,7 +182,7 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
             var batteryInformationPropertyCondition = UIAHelper.Automation.CreatePropertyConditionEx(
                 (int)UIAutomationPropertyType.UIA_NamePropertyId,
                 AutomationResource.GetString("WindowsPowerMode_BatteryInformation", CurrentCulture),
-                (int)PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
+                PropertyConditionFlags.PropertyConditionFlags_IgnoreCase);
 
             batteryInformationWindowCondition = UIAHelper.Automation.CreateAndCondition(
                 UIAHelper.conditionWindow,

@@ -10,6 +10,9 @@ namespace Evritra.Voice.ActionEngine.UIAutomation
     {
         public static readonly IUIAutomation Automation = new CUIAutomation8Class();
 
+        public const int UIA_InvokePatternId = UIA_PatternIds.UIA_InvokePatternId;
+        public const int UIA_RangeValuePatternId = UIA_PatternIds.UIA_RangeValuePatternId;
+
         /// <summary>
         /// The control view leaves out elements that UI Automation marks as non-control content.
         /// </summary>

@@ -165,6 +165,16 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             Args = args;
         }
 
+        public AppLaunchParams(string appName, string appType, string execStr)
+            : this(appName, appType, execStr, null, null, null)
+        {
+        }
+
+        public AppLaunchParams(string appName, string appType, string execStr, string args)
+            : this(appName, appType, execStr, null, args, null)
+        {
+        }
+
         //mainly for debug
         public override string ToString()
         {

@@ -1,4 +1,4 @@
-using Evritra.Voice.ActionEngine.Native;
+using static Evritra.Voice.ActionEngine.Native;
 using Evritra.Voice.Common;
 
 using Newtonsoft.Json;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using static Evritra.Voice.ActionEngine.WindowManagement.Native;
+using static Evritra.Voice.ActionEngine.Native;
 
 namespace Evritra.Voice.ActionEngine.WindowManagement
 {
@@ -19,9 +19,11 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
         WindowManipulation = 0,
         Replug = 1,
         NA = 2,
+        Window = WindowManipulation,
+        LayoutReplug = Replug,
     }
 
-    public struct WC_MonitorInfo
+    public class WC_MonitorInfo
     {
         public bool IsMaximized;
         public bool IsMinimized;
@@ -39,7 +41,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
         public uint YDpi;
     }
 
-    public struct WC_OptInfo
+    public class WC_OptInfo
     {
         public string WindowText;
         public string WindowClassName;

@@ -8,10 +8,8 @@ namespace Shell32
     /// This is a Shell32 FolderItem declared through type equivalence, so the interface GUID must
     /// match the system type library exactly.
     /// </summary>
-    [TypeIdentifier("00020930-0000-0000-c000-000000000046", "Shell32.FolderItem")]
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
     [DefaultMember("Name")]
-    [CompilerGenerated]
     [ComImport]
     public interface FolderItem
     {

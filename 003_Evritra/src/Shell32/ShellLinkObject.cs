@@ -7,9 +7,7 @@ namespace Shell32
     /// The Shell32 ShellLinkObject (IShellLinkDual) declared through type equivalence, like Folder
     /// and FolderItem; only the shortcut's target is read.
     /// </summary>
-    [TypeIdentifier("00020930-0000-0000-c000-000000000046", "Shell32.ShellLinkObject")]
     [Guid("88A05C00-F000-11CE-8350-444553540000")]
-    [CompilerGenerated]
     [ComImport]
     public interface ShellLinkObject
     {

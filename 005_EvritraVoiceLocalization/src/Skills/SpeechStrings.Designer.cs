@@ -2080,5 +2080,11 @@ namespace Evritra.Voice.Localization.Skills {
                 return ResourceManager.GetString("WindowManagement_WrongMonitorNumber", resourceCulture);
             }
         }
+        
+        public static string Error_InternalConfigurationChanged {
+            get {
+                return ResourceManager.GetString("Error_InternalConfigurationChanged", resourceCulture);
+            }
+        }
     }
 }

@@ -205,7 +205,7 @@ namespace Evritra.Voice.VoiceClientModule
             });
         }
 
-        internal void ResponseOfOperation(ServiceType type, string action, int status, ushort serialNum, string keyword, string response = "", string data = "")
+        public void ResponseOfOperation(ServiceType type, string action, int status, ushort serialNum, string keyword, string response = "", string data = "")
         {
             var msg = Message.MessageAssembler.ResponseStatus(type, action, status, keyword, response, data);
             Logger.Instance.Info(ClassName, "ResponseOfOperation", "Begin and msg is : {0}", msg);
@@ -223,7 +223,7 @@ namespace Evritra.Voice.VoiceClientModule
         /// 发送消息给service服务
         /// </summary>
         /// <param name="callback">callback</param>
-        internal bool SendMessageToService(ClientMessage message, MessageCallback callback = null)
+        public bool SendMessageToService(ClientMessage message, MessageCallback callback = null)
         {
             try
             {

@@ -61,6 +61,15 @@ namespace Evritra.Voice.VoiceSpeechService.LCUIService
                 // false only if the assignment throws.
                 AudioInputSources = new List<VoiceSourceType> { VoiceSourceType.Mic , VoiceSourceType.PCSpeaker };
 
+                // Until UpdateVoiceToTextConfig hands in other lists, the languages are those
+                // LCUIServiceConfig offers, each by its name.
+                if (TranslationConfigInfo.FromLanguages.Count == 0)
+                {
+                    var config = LCUIServiceConfig.Instance;
+                    UpdateConfigInfo(ToConfigData(config.GetTranslationFromLanguages(), config.GetTranslationToLanguages()),
+                                     ToConfigData(config.GetVoiceinputFromLanguages(), config.GetVoiceinputToLanguages()));
+                }
+
                 ret = true;
             }
             catch (Exception ex)
@@ -70,6 +79,15 @@ namespace Evritra.Voice.VoiceSpeechService.LCUIService
 
             Logger.Instance.Info(ClassName, "Initial", "End");
             return ret;
+        }
+
+        private static LanguagesConfigData ToConfigData(List<string> fromLanguages, List<string> toLanguages)
+        {
+            return new LanguagesConfigData
+            {
+                FromLanguages = fromLanguages.Select(name => new LanguagesConfigItem { ID = name, Name = name, NativeName = name }).ToList(),
+                ToLanguages = toLanguages.Select(name => new LanguagesConfigItem { ID = name, Name = name, NativeName = name }).ToList(),
+            };
         }
 
         /// <summary>

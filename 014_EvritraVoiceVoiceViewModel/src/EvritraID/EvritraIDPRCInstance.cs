@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 
 namespace Evritra.Voice.VoiceViewModel.EvritraID
 {
+    using Common = Evritra.Voice.Common;
     /// <summary>
     /// This is a single process-wide wrapper around the native LsfSdk sign-in library. Every SDK
     /// call uses the same REALM, and the current account data is held in EvritraID.

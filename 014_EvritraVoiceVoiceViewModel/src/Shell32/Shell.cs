@@ -40,29 +40,6 @@ namespace Shell32
 		string GetDetailsOf([In][MarshalAs(UnmanagedType.Struct)] VARIANT vItem, [In] int iColumn);
 	}
 
-	[ComImport]
-	[DefaultMember("Name")]
-	[Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
-	[CompilerGenerated]
-	[TypeIdentifier]
-	[ComVisible(false)]
-	public interface FolderItem
-	{
-		/// <summary>
-		/// This is the default member; setting Name renames the item itself.
-		/// </summary>
-		string Name
-		{
-			[MethodImpl(MethodImplOptions.InternalCall)]
-			[return: MarshalAs(UnmanagedType.BStr)]
-			[DispId(0)]
-			get;
-			[MethodImpl(MethodImplOptions.InternalCall)]
-			[param: In]
-			[param: MarshalAs(UnmanagedType.BStr)]
-			[DispId(0)]
-			set;
-		}
-	}
+	// FolderItem is the fuller one of Evritra.Voice.Common (DESIGN.md: Shell32 is this Folder with that FolderItem).
 
 }

@@ -8,6 +8,7 @@ using System.Windows;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel
 {
+    using Common = Evritra.Voice.Common;
     /// <summary>
     /// Lazily created singleton, built with double-checked locking on _sLock.
     /// </summary>

@@ -11,6 +11,16 @@ namespace Windows.Management.Deployment
         {
             return new List<Package>();
         }
+
+        public IEnumerable<Package> FindPackagesForUser(string userSecurityId)
+        {
+            return new List<Package>();
+        }
+
+        public IEnumerable<Package> FindPackagesForUser(string userSecurityId, string packageFamilyName)
+        {
+            return new List<Package>();
+        }
     }
 }
 
@@ -18,5 +28,11 @@ namespace Windows.ApplicationModel
 {
     public class Package
     {
+        public Windows.Storage.StorageFolder InstalledLocation { get; }
+
+        public Windows.Foundation.IAsyncOperation<global::System.Collections.Generic.IReadOnlyList<Windows.ApplicationModel.Core.AppListEntry>> GetAppListEntriesAsync()
+        {
+            return Windows.Foundation.AsyncOperation<global::System.Collections.Generic.IReadOnlyList<Windows.ApplicationModel.Core.AppListEntry>>.FromResult(new List<Windows.ApplicationModel.Core.AppListEntry>());
+        }
     }
 }

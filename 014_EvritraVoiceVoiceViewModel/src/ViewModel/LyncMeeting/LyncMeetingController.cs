@@ -1,3 +1,4 @@
+using Evritra.Voice.ActionEngine;
 using Evritra.Voice.Common;
 using System;
 using System.Collections.Generic;
@@ -9,13 +10,13 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Automation;
 using Timer = System.Timers.Timer;
-using Localization = Evritra.Voice.Localization.PresenterDisplay.StringResources;
 using Microsoft.Win32;
 using Microsoft.Lync.Model.Conversation;
 using System.Text;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel.LyncMeeting
 {
+    using Localization = Evritra.Voice.Localization.PresenterDisplay.StringResources;
     /// <summary>
     /// Singleton that polls the calendar every 10 seconds for meetings in progress, announces them
     /// by speech, and forwards conversation-removed events from LyncController. Created lazily

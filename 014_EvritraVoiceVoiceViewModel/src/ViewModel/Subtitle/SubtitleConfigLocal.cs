@@ -9,6 +9,7 @@ using Evritra.Voice.Localization.PresenterDisplay.OOBE;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel.Subtitle
 {
+    using Common = Evritra.Voice.Common;
     /// <summary>
     /// this class is used to store the setting
     /// </summary>
@@ -141,8 +142,9 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Subtitle
             LanguageDesc = transInfo?.description;
             // This runs on every source or target change, even when the description is null. While
             // the first language is being set, the other is still the empty item, so a null
-            // description is pushed at that point.
-            ViewModelManager.Instance.SubtitleViewModelInstance.ChageLanguageDescCommand.Execute(LanguageDesc);
+            // description is pushed at that point. It goes to the subtitle window directly, as the
+            // subtitle view model's command does: this config is built inside that view model.
+            NamedPipe.WcfNamedPipeCallbackProxy.Instance.ChageLanguageDesc(LanguageDesc);
         }
         #endregion
 

@@ -14,6 +14,7 @@ using Evritra.Voice.VoiceSpeechService;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel.Subtitle
 {
+    using Common = Evritra.Voice.Common;
     public class SubtitleViewModelManager : VoiceViewModelBase
     {
         private static String ClassName = "SubtitleViewModelManager";

@@ -17,6 +17,7 @@ using System.Windows;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel.Translator
 {
+    using Common = Evritra.Voice.Common;
     [DataContract]
     public class TranslateViewModel : VoiceViewModelBase
     {

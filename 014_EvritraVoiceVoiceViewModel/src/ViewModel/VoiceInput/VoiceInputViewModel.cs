@@ -12,7 +12,7 @@ using System.Windows.Threading;
 using Evritra.Voice.Localization.PresenterDisplay;
 using Evritra.Voice.VoiceViewModel.Properties;
 using Evritra.Voice.Common.LUDP;
-using Evritra.Voice.VoiceViewModel.ViewModel.Window;
+using Window = System.Windows.Window;
 
 namespace Evritra.Voice.VoiceViewModel.ViewModel.VoiceInput
 {

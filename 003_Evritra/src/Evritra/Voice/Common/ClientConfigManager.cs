@@ -42,7 +42,7 @@ namespace Evritra.Voice.Common
             }
         }
 
-        public string Read(string section, string key, string defaultValue)
+        public string Read(string section, string key, string defaultValue = null)
         {
             StringBuilder value = new StringBuilder(1024);
             NativeWrapper.GetPrivateProfileString(section, key, defaultValue, value, 1024, ConfigFilePath);

@@ -103,6 +103,7 @@ namespace Evritra.Voice.Common
         KGMusic,
         AIMeeting,
         MediaCard,
+        AppControl,
     }
 
     /// <summary>

@@ -75,7 +75,7 @@ namespace Evritra.Voice.Common
         /// </summary>
         /// <param name="extension"></param>
         /// <returns></returns>
-        public static string GetFileTypeName(string extension)
+        public static string GetFileTypeName(this string extension)
         {
             // The shell type name is the text in Explorer's Type column. It depends on the
             // registered handler and the display language, so it is read from a real file and not

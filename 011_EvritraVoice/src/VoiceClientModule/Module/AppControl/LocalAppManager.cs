@@ -1,3 +1,4 @@
+using Evritra.Voice.ActionEngine.WindowManagement;
 using Evritra.Voice.Common;
 using Evritra.Voice.Common.AppControl;
 using Microsoft.Win32;
@@ -1162,13 +1163,13 @@ namespace Evritra.Voice.VoiceClientModule.Module.AppControl
                                     // appName stays null and the app is skipped.
                                     if (rawName.StartsWith("@"))
                                     {
-                                        NativeHelper.TryLoadIndirectString(rawName, ref appName);
+                                        NativeHelper.TryLoadIndirectString(rawName, out appName);
                                     }
                                     else if (rawName.StartsWith("ms-resource"))
                                     {
                                         if (!string.IsNullOrEmpty(packageFullName))
                                         {
-                                            NativeHelper.TryLoadIndirectString(string.Format("@{{{0}?{1}}}", packageFullName, rawName), ref appName);
+                                            NativeHelper.TryLoadIndirectString(string.Format("@{{{0}?{1}}}", packageFullName, rawName), out appName);
                                         }
                                         else
                                         {
@@ -1186,7 +1187,7 @@ namespace Evritra.Voice.VoiceClientModule.Module.AppControl
                                                 if (pos0 >= 0 && pos1 > pos0)
                                                 {
                                                     string pkgName = rawImagePath.Substring(pos0, pos1);
-                                                    NativeHelper.TryLoadIndirectString(string.Format("{0}{1}}}", pkgName, rawName), ref appName);
+                                                    NativeHelper.TryLoadIndirectString(string.Format("{0}{1}}}", pkgName, rawName), out appName);
                                                 }
                                             }
                                         }

@@ -1,4 +1,5 @@
 using System;
+using Evritra.Voice.ActionEngine;
 using Evritra.Voice.Common;
 using Evritra.Voice.Localization.Skills;
 using Evritra.Voice.VoiceClientModule;

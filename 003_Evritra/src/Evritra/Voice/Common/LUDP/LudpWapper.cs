@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace Evritra.Voice.Common.LUDP
 {
-    public class LudpWapper
+    public partial class LudpWapper
     {
         private int _label = 0;
         private static LudpWapper _sInstance = null;

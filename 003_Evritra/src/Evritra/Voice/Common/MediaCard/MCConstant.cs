@@ -10,7 +10,14 @@ namespace Evritra.Voice.Common.MediaCard
         /// Multiple is 1.
         /// </summary>
         Single = 0,
-        Multiple
+        Multiple,
+
+        // The module client's names: a static card, a card that plays (runs its web script).
+        ActionStatic = Single,
+        ActionActive = Multiple,
+
+        // The view model's answer when it holds no card.
+        NONE = -1
     }
 
     /// <summary>
@@ -21,7 +28,13 @@ namespace Evritra.Voice.Common.MediaCard
     {
         Unknown = 0,
         MediaCardInfo,
-        CommonCmdInfo
+        CommonCmdInfo,
+
+        // The names the module client and the view model use.
+        MediaCard = MediaCardInfo,
+        MEDIACARD = MediaCardInfo,
+        CommonCommand = CommonCmdInfo,
+        COMMAND = CommonCmdInfo
     }
 
     /// <summary>
@@ -38,6 +51,15 @@ namespace Evritra.Voice.Common.MediaCard
 
         NotSupport,
 
-        Invalid
+        Invalid,
+
+        /// <summary>
+        /// The card page has not answered yet.
+        /// </summary>
+        WAITING,
+
+        // The view model's names.
+        COMPELETED = Success,
+        FAILED = Fail
     }
 }

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using Evritra.Voice.ActionEngine;
+using NAudio.CoreAudioApi;
+
+namespace Evritra.Voice.Common
+{
+    /// <summary>
+    /// Volume and mute of the default speaker and microphone through Windows Core Audio (NAudio's
+    /// MMDevice API), and their change notifications. Where there is no such device, reads give 0
+    /// or false and writes do nothing.
+    /// </summary>
+    public static class CoreAudioWrapper
+    {
+        private const string ClassName = "CoreAudioWrapper";
+        private static readonly object _lock = new object();
+        private static MMDevice _notifySpeaker;
+        private static MMDevice _notifyMic;
+
+        private static MMDevice GetDefault(DataFlow flow)
+        {
+            try
+            {
+                using (var enumerator = new MMDeviceEnumerator())
+                {
+                    return enumerator.HasDefaultAudioEndpoint(flow, Role.Multimedia) ? enumerator.GetDefaultAudioEndpoint(flow, Role.Multimedia) : null;
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Instance.Warn(ClassName, "GetDefault", $"No default {flow} device: {e.Message}");
+                return null;
+            }
+        }
+
+        private static T WithDevice<T>(DataFlow flow, Func<MMDevice, T> read, T none)
+        {
+            var device = GetDefault(flow);
+            if (device == null)
+            {
+                return none;
+            }
+            using (device)
+            {
+                return read(device);
+            }
+        }
+
+        public static bool IsSpeakerAvailable() => WithDevice(DataFlow.Render, d => true, false);
+
+        public static bool IsMicAvailable() => WithDevice(DataFlow.Capture, d => true, false);
+
+        /// <summary>
+        /// The speaker volume, 0 to 100.
+        /// </summary>
+        public static int GetVolume() => WithDevice(DataFlow.Render, d => (int)Math.Round(d.AudioEndpointVolume.MasterVolumeLevelScalar * 100), 0);
+
+        public static void SetVolume(int value)
+        {
+            float level = Math.Max(0, Math.Min(100, value)) / 100f;
+            WithDevice(DataFlow.Render, d => { d.AudioEndpointVolume.MasterVolumeLevelScalar = level; return true; }, false);
+        }
+
+        public static bool GetMute() => WithDevice(DataFlow.Render, d => d.AudioEndpointVolume.Mute, false);
+
+        public static void SetMute(bool mute) => WithDevice(DataFlow.Render, d => { d.AudioEndpointVolume.Mute = mute; return true; }, false);
+
+        public static bool GetMicMute() => WithDevice(DataFlow.Capture, d => d.AudioEndpointVolume.Mute, false);
+
+        public static void SetMicMute(bool mute) => WithDevice(DataFlow.Capture, d => { d.AudioEndpointVolume.Mute = mute; return true; }, false);
+
+        /// <summary>
+        /// True when one of the named processes (names without ".exe", any case) plays sound now.
+        /// </summary>
+        public static bool IsAudioActivity(List<string> processNames)
+        {
+            if (processNames == null || processNames.Count == 0)
+            {
+                return false;
+            }
+            return WithDevice(DataFlow.Render, d =>
+            {
+                var sessions = d.AudioSessionManager.Sessions;
+                for (int i = 0; i < sessions.Count; i++)
+                {
+                    var session = sessions[i];
+                    if (session.State != NAudio.CoreAudioApi.Interfaces.AudioSessionState.AudioSessionStateActive)
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        string name = Process.GetProcessById((int)session.GetProcessID).ProcessName;
+                        if (processNames.Any(p => string.Equals(p, name, StringComparison.OrdinalIgnoreCase)))
+                        {
+                            return true;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // The process ended meanwhile.
+                    }
+                }
+                return false;
+            }, false);
+        }
+
+        /// <summary>
+        /// Reports speaker volume and mute and microphone mute changes through
+        /// SystemPropertyChangedRiser ("volume", "speaker", "microphone").
+        /// </summary>
+        public static bool RegisterCoreAudioNotify()
+        {
+            lock (_lock)
+            {
+                UnregisterCoreAudioNotify();
+                _notifySpeaker = GetDefault(DataFlow.Render);
+                _notifyMic = GetDefault(DataFlow.Capture);
+                if (_notifySpeaker != null)
+                {
+                    _notifySpeaker.AudioEndpointVolume.OnVolumeNotification += OnSpeakerNotification;
+                }
+                if (_notifyMic != null)
+                {
+                    _notifyMic.AudioEndpointVolume.OnVolumeNotification += OnMicNotification;
+                }
+                return _notifySpeaker != null || _notifyMic != null;
+            }
+        }
+
+        public static void UnregisterCoreAudioNotify()
+        {
+            lock (_lock)
+            {
+                if (_notifySpeaker != null)
+                {
+                    _notifySpeaker.AudioEndpointVolume.OnVolumeNotification -= OnSpeakerNotification;
+                    _notifySpeaker.Dispose();
+                    _notifySpeaker = null;
+                }
+                if (_notifyMic != null)
+                {
+                    _notifyMic.AudioEndpointVolume.OnVolumeNotification -= OnMicNotification;
+                    _notifyMic.Dispose();
+                    _notifyMic = null;
+                }
+            }
+        }
+
+        private static void OnSpeakerNotification(AudioVolumeNotificationData data)
+        {
+            SystemPropertyChangedRiser.SystemPropertyChangedEvent?.Invoke("volume", (int)Math.Round(data.MasterVolume * 100));
+            SystemPropertyChangedRiser.SystemPropertyChangedEvent?.Invoke("speaker", data.Muted ? 0 : 1);
+        }
+
+        private static void OnMicNotification(AudioVolumeNotificationData data)
+        {
+            SystemPropertyChangedRiser.SystemPropertyChangedEvent?.Invoke("microphone", data.Muted ? 0 : 1);
+        }
+    }
+}
