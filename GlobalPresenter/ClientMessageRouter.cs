@@ -24,9 +24,10 @@ namespace GlobalPresenter
         public const string ClientName = "floatingpoint";
 
         /// <summary>
-        /// The view models' ParseMessage, by the service type of the content they show.
+        /// The view models' ParseMessage, by the service type of the content they show; the serial
+        /// number is the request's, for a view model that answers it itself.
         /// </summary>
-        public Dictionary<ServiceType, Func<string, bool>> ContentHandlers { get; } = new Dictionary<ServiceType, Func<string, bool>>();
+        public Dictionary<ServiceType, Func<string, ushort, bool>> ContentHandlers { get; } = new Dictionary<ServiceType, Func<string, ushort, bool>>();
 
         /// <summary>
         /// An action that a client skill's result carries for the main client's views.
@@ -130,17 +131,7 @@ namespace GlobalPresenter
             DCCSResponseData intent = serviceMessage.Content?.Content as DCCSResponseData;
             SkillModuleResult result = controller.PerformIntent(controller.GetSkillModule(serviceMessage.Content?.Name), intent);
 
-            SkillIntentCallback callback = new SkillIntentCallback
-            {
-                Result = result.Result,
-                Response = result.Response,
-                Wakeup = result.Wakeup,
-                HidePanel = result.HidePanel,
-                TTSType = result.TTSType,
-                Action = result.Action,
-                UIInputProcessSkillResult = result.UIInputProcessSkillResult,
-            };
-            ChannelClient.Instance.ResponseMessage(JsonConvert.SerializeObject(callback), serialnum);
+            ChannelClient.Instance.ResponseMessage(JsonConvert.SerializeObject(result.ToCallback()), serialnum);
             if (result.Action != null)
             {
                 SkillActionEvent?.Invoke(this, result.Action);
@@ -155,9 +146,9 @@ namespace GlobalPresenter
         {
             string service = (string)json["msg"];
             string command = (string)json["command"] ?? "unknown";
-            if (Enum.TryParse(service, out ServiceType type) && ContentHandlers.TryGetValue(type, out Func<string, bool> parse))
+            if (Enum.TryParse(service, out ServiceType type) && ContentHandlers.TryGetValue(type, out Func<string, ushort, bool> parse))
             {
-                bool parsed = parse(json["content"]?.ToString(Formatting.None));
+                bool parsed = parse(json["content"]?.ToString(Formatting.None), serialnum);
                 ChannelClient.Instance.ResponseMessage(MessageAssembler.ResponseStatus(type, command, parsed ? 0 : 1, service, "", ""), serialnum);
             }
             else if (!VoiceClientModuleController.Instance.ProcessOperation(service, message, serialnum, out string response))

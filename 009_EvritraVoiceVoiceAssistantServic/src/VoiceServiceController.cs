@@ -179,18 +179,8 @@ namespace Evritra.Voice.AssistantService
                 result = controller.PerformIntent(null, null);
             }
 
-            SkillIntentCallback callback = new SkillIntentCallback
-            {
-                Result = result.Result,
-                Response = result.Response,
-                Wakeup = result.Wakeup,
-                HidePanel = result.HidePanel,
-                TTSType = result.TTSType,
-                Action = result.Action,
-                UIInputProcessSkillResult = result.UIInputProcessSkillResult,
-            };
             Logger.Instance.Info(ClassName, "ProcessIntent", "{0}.{1}: {2} {3}", intent?.Module, intent?.Action, result.Result, result.Response);
-            _modulePlugin?.ResponseMessage(JsonConvert.SerializeObject(callback), clientType, serialnum);
+            _modulePlugin?.ResponseMessage(JsonConvert.SerializeObject(result.ToCallback()), clientType, serialnum);
         }
 
         /// <summary>

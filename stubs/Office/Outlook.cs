@@ -1,34 +1,13 @@
 // Stand-in for Microsoft.Office.Interop.Outlook, the COM interop of Outlook: only the members the
-// code calls. No Outlook is installed here, so starting the application fails with "class not
-// registered", as on a machine without Office; items are only ever made by a running application.
+// code calls that the project's own declarations (003 Outlook.cs: OlItemType, OlMeetingStatus,
+// _AppointmentItem, Recipients, ...) don't hold. No Outlook is installed here, so starting the
+// application fails with "class not registered", as on a machine without Office; items are only
+// ever made by a running application.
 using System;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-    public enum OlItemType
-    {
-        olMailItem = 0,
-        olAppointmentItem = 1,
-        olContactItem = 2,
-        olTaskItem = 3,
-        olJournalItem = 4,
-        olNoteItem = 5,
-        olPostItem = 6,
-        olDistributionListItem = 7,
-        olMobileItemSMS = 11,
-        olMobileItemMMS = 12,
-    }
-
-    public enum OlMeetingStatus
-    {
-        olNonMeeting = 0,
-        olMeeting = 1,
-        olMeetingReceived = 3,
-        olMeetingCanceled = 5,
-        olMeetingReceivedAndCanceled = 7,
-    }
-
     public class Application
     {
         private const int REGDB_E_CLASSNOTREG = unchecked((int)0x80040154);
@@ -47,26 +26,10 @@ namespace Microsoft.Office.Interop.Outlook
     {
     }
 
-    public interface Recipient
+    /// <summary>
+    /// The appointment item an application creates; its members are those of _AppointmentItem.
+    /// </summary>
+    public interface AppointmentItem : _AppointmentItem
     {
-    }
-
-    public interface Recipients
-    {
-        Recipient Add(string Name);
-        bool ResolveAll();
-    }
-
-    public interface AppointmentItem
-    {
-        OlMeetingStatus MeetingStatus { get; set; }
-        string Subject { get; set; }
-        DateTime Start { get; set; }
-        DateTime End { get; set; }
-        bool AllDayEvent { get; set; }
-        bool ReminderSet { get; set; }
-        int ReminderMinutesBeforeStart { get; set; }
-        Recipients Recipients { get; }
-        void Display(object Modal);
     }
 }

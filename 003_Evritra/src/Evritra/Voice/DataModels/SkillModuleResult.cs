@@ -1,3 +1,5 @@
+using Evritra.Voice.Common;
+
 namespace Evritra.Voice.DataModels
 {
     /// <summary>
@@ -50,5 +52,22 @@ namespace Evritra.Voice.DataModels
         /// True when the result needs the user's input on a card (UIInput_QUATAVIK).
         /// </summary>
         public bool UIInputProcessSkillResult { get; set; }
+
+        /// <summary>
+        /// The result as the SkillIntentCallback that answers the intent's sender.
+        /// </summary>
+        public SkillIntentCallback ToCallback()
+        {
+            return new SkillIntentCallback
+            {
+                Result = Result,
+                Response = Response,
+                Wakeup = Wakeup,
+                HidePanel = HidePanel,
+                TTSType = TTSType,
+                Action = Action,
+                UIInputProcessSkillResult = UIInputProcessSkillResult,
+            };
+        }
     }
 }

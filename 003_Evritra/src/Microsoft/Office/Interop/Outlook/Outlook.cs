@@ -30,7 +30,6 @@ namespace Microsoft.Office.Interop.Outlook
 		olImportanceHigh
 	}
 
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlItemType")]
 	public enum OlItemType
 	{
 		olMailItem,
@@ -52,7 +51,6 @@ namespace Microsoft.Office.Interop.Outlook
 	[ComImport]
 	[ComVisible(false)]
 	[Guid("00063006-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[CompilerGenerated]
 	public interface MAPIFolder
 	{
@@ -70,7 +68,6 @@ namespace Microsoft.Office.Interop.Outlook
 		}
 	}
 
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlMeetingStatus")]
 	public enum OlMeetingStatus
 	{
 		olNonMeeting,
@@ -94,7 +91,6 @@ namespace Microsoft.Office.Interop.Outlook
 
 	[ComImport]
 	[Guid("00063045-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[CompilerGenerated]
 	public interface Recipient
 	{
@@ -122,7 +118,6 @@ namespace Microsoft.Office.Interop.Outlook
 	[Guid("0006303B-0000-0000-C000-000000000046")]
 	[DefaultMember("Item")]
 	[ComVisible(false)]
-	[TypeIdentifier]
 	[CompilerGenerated]
 	public interface Recipients : IEnumerable
 	{
@@ -144,7 +139,6 @@ namespace Microsoft.Office.Interop.Outlook
 
 	[ComImport]
 	[DefaultMember("Item")]
-	[TypeIdentifier]
 	[CompilerGenerated]
 	[Guid("0006303D-0000-0000-C000-000000000046")]
 	[ComVisible(false)]
@@ -164,7 +158,6 @@ namespace Microsoft.Office.Interop.Outlook
 	[CompilerGenerated]
 	[DefaultMember("Value")]
 	[ComVisible(false)]
-	[TypeIdentifier]
 	public interface UserProperty
 	{
 		/// <summary>
@@ -192,7 +185,6 @@ namespace Microsoft.Office.Interop.Outlook
 	[ComImport]
 	[Guid("00063033-0000-0000-C000-000000000046")]
 	[CompilerGenerated]
-	[TypeIdentifier]
 	[ComVisible(false)]
 	public interface _AppointmentItem
 	{
@@ -401,7 +393,6 @@ namespace Microsoft.Office.Interop.Outlook
 	}
 
 	[ComImport]
-	[TypeIdentifier]
 	[CompilerGenerated]
 	[ComVisible(false)]
 	[DefaultMember("Item")]
