@@ -9,7 +9,6 @@ namespace Shell32
 	[ComImport]
 	[Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
 	[ComVisible(false)]
-	[TypeIdentifier]
 	[CompilerGenerated]
 	[DefaultMember("Title")]
 	public interface Folder
@@ -39,7 +38,5 @@ namespace Shell32
 		[DispId(1610743817)]
 		string GetDetailsOf([In][MarshalAs(UnmanagedType.Struct)] VARIANT vItem, [In] int iColumn);
 	}
-
-	// FolderItem is the fuller one of Evritra.Voice.Common (DESIGN.md: Shell32 is this Folder with that FolderItem).
 
 }
