@@ -8,6 +8,8 @@ namespace GlobalPresenter.Views
         public AudioTranslationWindow(AudioTranslationViewModel viewModel)
         {
             InitializeComponent();
+            // The view model never loads its language lists itself, as the translator's does.
+            viewModel.ConfigInstance.Initial();
             DataContext = viewModel;
         }
     }
