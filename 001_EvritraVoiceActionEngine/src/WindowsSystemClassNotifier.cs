@@ -128,37 +128,6 @@ namespace Evritra.Voice.ActionEngine
             return _radio = radio;
         }
 
-        public override bool Register()
-        {
-            if (IsRegistered)
-            {
-                return true;
-            }
-            try
-            {
-                Radio radio = LoadBluetoothRadio().Result;
-                if (radio != null)
-                {
-                    radio.StateChanged += OnStateChanged;
-                    IsRegistered = true;
-                }
-            }
-            catch (Exception e)
-            {
-                Vlog.Instance.Error(ClassName, nameof(Register), "Exception={0}", e.Message);
-            }
-            return IsRegistered;
-        }
-
-        public override void Unregister()
-        {
-            if (_radio != null)
-            {
-                _radio.StateChanged -= OnStateChanged;
-            }
-            IsRegistered = false;
-        }
-
         private void OnStateChanged(Radio sender, object args)
         {
             // The radio state enum is passed as its integer value.

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Evritra.Voice.Common;
 using Evritra.Voice.DataModels;
 using Evritra.Voice.Localization.Skills;
+using Evritra.Voice.Message;
 using Evritra.Voice.ModulePlugin;
 
 namespace Evritra.Voice.Service.SkillModules.Modules

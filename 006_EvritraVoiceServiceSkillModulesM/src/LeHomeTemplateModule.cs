@@ -1,6 +1,7 @@
 using Evritra.Voice.Common;
 using Evritra.Voice.DataModels;
 using Evritra.Voice.Localization.Skills;
+using Evritra.Voice.Message;
 using Evritra.Voice.ModulePlugin;
 using Newtonsoft.Json;
 using System;

@@ -71,15 +71,6 @@ namespace Evritra.Voice.ModulePlugin
         public void Uninitial()
         {
             ChannelServer.Instance.StopChannel();
-            lock (_clientList)
-            {
-                foreach (ClientContext ctx in _clientList.Values)
-                {
-                    ctx.IsConnectExit = true;
-                    ctx.Client?.Close();
-                }
-                _clientList.Clear();
-            }
             ChannelServer.Instance.ChannelNotifyEvent -= OnChannelNotifyEvent;
             ChannelServer.Instance.ChannelMessageEvent -= OnChannelMessageEvent;
         }

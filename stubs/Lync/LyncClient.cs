@@ -25,8 +25,6 @@ namespace Microsoft.Lync.Model
 
     public class ClientStateChangedEventArgs : EventArgs
     {
-        public ClientState NewState { get; set; }
-        public ClientState OldState { get; set; }
     }
 
     public class Contact

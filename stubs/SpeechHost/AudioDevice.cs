@@ -11,11 +11,11 @@ namespace Evritra.Voice.SpeechHost
 {
     public class AudioDevice
     {
-        public static string MicrophoneFile { get; set; } = Environment.GetEnvironmentVariable("EVRITRA_SPEECH_MIC");
+        public static string MicrophoneFile => Environment.GetEnvironmentVariable("EVRITRA_SPEECH_MIC");
 
-        public static string SpeakerFile { get; set; } = Environment.GetEnvironmentVariable("EVRITRA_SPEECH_SPEAKER");
+        public static string SpeakerFile => Environment.GetEnvironmentVariable("EVRITRA_SPEECH_SPEAKER");
 
-        public static int SentenceInterval { get; set; } =
+        public static int SentenceInterval =>
             int.TryParse(Environment.GetEnvironmentVariable("EVRITRA_SPEECH_INTERVAL_MS"), out var interval) ? interval : 1000;
 
         readonly string[] _sentences;

@@ -1,10 +1,8 @@
 // Stand-in for Interop.UIAutomationClient, the COM interop of Windows UI Automation (UIAutomationCore).
-// Only the members the code calls. Conditions and element search work for real over the element
-// tree this stand-in holds; with no Windows desktop to read, the root element has no children and
-// no window handle resolves to an element.
+// Only the members the code calls. With no Windows desktop to read, the root element has no
+// children, so a search finds nothing and a search for all finds an empty list, and no window
+// handle resolves to an element.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace Interop.UIAutomationClient
 {
@@ -45,7 +43,6 @@ namespace Interop.UIAutomationClient
         public const int UIA_IsKeyboardFocusablePropertyId = 30009;
         public const int UIA_AutomationIdPropertyId = 30011;
         public const int UIA_ClassNamePropertyId = 30012;
-        public const int UIA_IsControlElementPropertyId = 30017;
     }
 
     public static class UIA_ControlTypeIds
@@ -147,93 +144,43 @@ namespace Interop.UIAutomationClient
     /// </summary>
     public class CUIAutomation8Class : IUIAutomation
     {
-        private readonly Element root = new Element(null);
+        private readonly Element root = new Element();
 
-        public IUIAutomationCondition ControlViewCondition => new PropertyCondition(UIA_PropertyIds.UIA_IsControlElementPropertyId, true, PropertyConditionFlags.PropertyConditionFlags_None);
+        public IUIAutomationCondition ControlViewCondition => new Condition();
         public IUIAutomationTreeWalker RawViewWalker => new Walker();
         public IUIAutomationElement GetRootElement() => root;
         public IUIAutomationElement ElementFromHandle(IntPtr hwnd) => null;
-        public IUIAutomationCondition CreatePropertyCondition(int propertyId, object value) => new PropertyCondition(propertyId, value, PropertyConditionFlags.PropertyConditionFlags_None);
-        public IUIAutomationCondition CreatePropertyConditionEx(int propertyId, object value, PropertyConditionFlags flags) => new PropertyCondition(propertyId, value, flags);
-        public IUIAutomationCondition CreateAndCondition(IUIAutomationCondition condition1, IUIAutomationCondition condition2) => new AndOrCondition(true, condition1, condition2);
-        public IUIAutomationCondition CreateOrCondition(IUIAutomationCondition condition1, IUIAutomationCondition condition2) => new AndOrCondition(false, condition1, condition2);
+        public IUIAutomationCondition CreatePropertyCondition(int propertyId, object value) => new Condition();
+        public IUIAutomationCondition CreatePropertyConditionEx(int propertyId, object value, PropertyConditionFlags flags) => new Condition();
+        public IUIAutomationCondition CreateAndCondition(IUIAutomationCondition condition1, IUIAutomationCondition condition2) => new Condition();
+        public IUIAutomationCondition CreateOrCondition(IUIAutomationCondition condition1, IUIAutomationCondition condition2) => new Condition();
 
-        private interface IMatch
+        private class Condition : IUIAutomationCondition
         {
-            bool Matches(Element e);
-        }
-
-        private class PropertyCondition : IUIAutomationCondition, IMatch
-        {
-            private readonly int id;
-            private readonly object value;
-            private readonly PropertyConditionFlags flags;
-            public PropertyCondition(int id, object value, PropertyConditionFlags flags) { this.id = id; this.value = value; this.flags = flags; }
-            public bool Matches(Element e)
-            {
-                if (!e.Properties.TryGetValue(id, out object v))
-                    return false;
-                if (v is string s && value is string t && flags.HasFlag(PropertyConditionFlags.PropertyConditionFlags_IgnoreCase))
-                    return string.Equals(s, t, StringComparison.OrdinalIgnoreCase);
-                return Equals(v, value);
-            }
-        }
-
-        private class AndOrCondition : IUIAutomationCondition, IMatch
-        {
-            private readonly bool and;
-            private readonly IMatch a, b;
-            public AndOrCondition(bool and, IUIAutomationCondition a, IUIAutomationCondition b) { this.and = and; this.a = (IMatch)a; this.b = (IMatch)b; }
-            public bool Matches(Element e) => and ? a.Matches(e) && b.Matches(e) : a.Matches(e) || b.Matches(e);
         }
 
         private class ElementArray : IUIAutomationElementArray
         {
-            private readonly List<Element> items;
-            public ElementArray(List<Element> items) { this.items = items; }
-            public int Length => items.Count;
-            public IUIAutomationElement GetElement(int index) => items[index];
+            public int Length => 0;
+            public IUIAutomationElement GetElement(int index) => throw new ArgumentOutOfRangeException(nameof(index));
         }
 
         private class Walker : IUIAutomationTreeWalker
         {
-            public IUIAutomationElement GetFirstChildElement(IUIAutomationElement element) => ((Element)element).Children.FirstOrDefault();
-            public IUIAutomationElement GetNextSiblingElement(IUIAutomationElement element)
-            {
-                var e = (Element)element;
-                if (e.Parent == null) return null;
-                int i = e.Parent.Children.IndexOf(e);
-                return i + 1 < e.Parent.Children.Count ? e.Parent.Children[i + 1] : null;
-            }
+            public IUIAutomationElement GetFirstChildElement(IUIAutomationElement element) => null;
+            public IUIAutomationElement GetNextSiblingElement(IUIAutomationElement element) => null;
         }
 
+        /// <summary>
+        /// The desktop: no name, no pattern and no children, so a search finds nothing.
+        /// </summary>
         private class Element : IUIAutomationElement
         {
-            public readonly Element Parent;
-            public readonly List<Element> Children = new List<Element>();
-            public readonly Dictionary<int, object> Properties = new Dictionary<int, object>();
-            public readonly Dictionary<int, object> Patterns = new Dictionary<int, object>();
-            public Element(Element parent) { Parent = parent; }
-
-            public string CurrentName => Properties.TryGetValue(UIA_PropertyIds.UIA_NamePropertyId, out object v) ? v as string : string.Empty;
+            public string CurrentName => string.Empty;
             public int CurrentProcessId => 0;
-            public object GetCurrentPattern(int patternId) => Patterns.TryGetValue(patternId, out object p) ? p : null;
-            public IUIAutomationElement FindFirst(TreeScope scope, IUIAutomationCondition condition) => Find(scope, (IMatch)condition).FirstOrDefault();
-            public IUIAutomationElementArray FindAll(TreeScope scope, IUIAutomationCondition condition) => new ElementArray(Find(scope, (IMatch)condition).ToList());
-
-            private IEnumerable<Element> Find(TreeScope scope, IMatch condition)
-            {
-                if (scope.HasFlag(TreeScope.TreeScope_Element) && condition.Matches(this))
-                    yield return this;
-                foreach (var child in Children)
-                {
-                    if ((scope & (TreeScope.TreeScope_Children | TreeScope.TreeScope_Descendants)) != 0 && condition.Matches(child))
-                        yield return child;
-                    if (scope.HasFlag(TreeScope.TreeScope_Descendants))
-                        foreach (var d in child.Find(TreeScope.TreeScope_Descendants, condition))
-                            yield return d;
-                }
-            }
+            public object GetCurrentPattern(int patternId) => null;
+            public IUIAutomationElement FindFirst(TreeScope scope, IUIAutomationCondition condition) => null;
+            public IUIAutomationElementArray FindAll(TreeScope scope, IUIAutomationCondition condition) => new ElementArray();
         }
     }
 }

@@ -11,25 +11,11 @@ namespace Evritra.Voice.Tests.ActionEngine
 {
     /// <summary>
     /// The user data files of the action engine: window layouts and setting profiles, written and
-    /// read back in a folder of the test's own.
+    /// read back in the user's data folder.
     /// </summary>
     [Collection("EvritraPaths")]
-    public class ActionEngineFileTests : IDisposable
+    public class ActionEngineFileTests
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "evritra-ae-" + Guid.NewGuid().ToString("N"));
-        private readonly string savedFolder = Paths.DataFolder;
-
-        public ActionEngineFileTests()
-        {
-            Paths.DataFolder = folder;
-        }
-
-        public void Dispose()
-        {
-            Paths.DataFolder = savedFolder;
-            try { Directory.Delete(folder, true); } catch (IOException) { }
-        }
-
         [Fact]
         public void LayoutFile_LoadsSavedLayoutWithItsWindowPlacements()
         {

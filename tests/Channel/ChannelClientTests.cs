@@ -18,7 +18,6 @@ namespace Evritra.Voice.Tests.Channel
 
         private static void Connect(int port, string name = "floatingpoint")
         {
-            Client.ReconnectInterval = 200;
             Client.MessageTimeout = 10000;
             Client.Start(name, "127.0.0.1", port);
             LoopbackChannel.WaitFor(() => Client.State == ChannelState.ChannelConnected);
@@ -35,7 +34,6 @@ namespace Evritra.Voice.Tests.Channel
             {
                 Connect(port);
                 Assert.True(ServerMessageController.Instance.IsClientRegistered(ClientType.FloatingPoint));
-                Assert.True((bool)Client.RegisterData["cognitiveenabled"]);
 
                 // Two requests in flight: each callback gets the answer to its own request.
                 JObject first = null, second = null;
@@ -107,18 +105,24 @@ namespace Evritra.Voice.Tests.Channel
         [Fact]
         public void Client_ConnectsAgainWhenTheServiceComesBack_AndStopsOnARefusedName()
         {
+            // The service's end of the connection, which closes when the service's process ends.
+            ClientContext served = null;
+            ChannelNotifyEventHanler onConnect = (evt, data) => { if (evt == ChannelEvent.TcpConnect) served = (ClientContext)data; };
+            ChannelServer.Instance.ChannelNotifyEvent += onConnect;
             int port = LoopbackChannel.Start();
             try
             {
                 Connect(port);
 
                 ServerMessageController.Instance.Uninitial();
+                served.Client.Close();
                 LoopbackChannel.WaitFor(() => Client.State != ChannelState.ChannelConnected);
                 Thread.Sleep(300);
                 ChannelServer.Instance.StartChannel("127.0.0.1", port);
                 ServerMessageController.Instance.Initial();
 
-                LoopbackChannel.WaitFor(() => Client.State == ChannelState.ChannelConnected);
+                // The client connects again after its reconnect interval of 5 seconds.
+                LoopbackChannel.WaitFor(() => Client.State == ChannelState.ChannelConnected, 10000);
                 Assert.True(ServerMessageController.Instance.IsClientRegistered(ClientType.FloatingPoint));
 
                 Client.Stop();
@@ -127,6 +131,7 @@ namespace Evritra.Voice.Tests.Channel
             }
             finally
             {
+                ChannelServer.Instance.ChannelNotifyEvent -= onConnect;
                 LoopbackChannel.Stop();
             }
         }

@@ -54,10 +54,8 @@ namespace Evritra.Voice.Tests.Service
             Control(0, "test");
             try
             {
-                ChannelClient.Instance.ReconnectInterval = 200;
                 ChannelClient.Instance.Start("music", "127.0.0.1", Port);
                 LoopbackChannel.WaitFor(() => ChannelClient.Instance.State == ChannelState.ChannelConnected);
-                Assert.True((bool)ChannelClient.Instance.RegisterData["cognitiveenabled"]);
 
                 string answer = null;
                 ManualResetEvent done = new ManualResetEvent(false);
@@ -73,7 +71,6 @@ namespace Evritra.Voice.Tests.Service
                 Control(1);
             }
 
-            LoopbackChannel.WaitFor(() => ChannelClient.Instance.State != ChannelState.ChannelConnected);
             Assert.False(LoopbackChannel.CanConnect(Port));
             LoopbackChannel.Stop();
         }
@@ -90,7 +87,6 @@ namespace Evritra.Voice.Tests.Service
             };
             try
             {
-                ChannelClient.Instance.ReconnectInterval = 200;
                 ChannelClient.Instance.Start("floatingpoint", "127.0.0.1", Port);
                 LoopbackChannel.WaitFor(() => ChannelClient.Instance.State == ChannelState.ChannelConnected);
                 ChannelClient.Instance.ChannelMessageEvent += mainClient;

@@ -33,9 +33,9 @@ namespace Evritra.Voice.Tests.Speech
         public SpeechTests()
         {
             Directory.CreateDirectory(_dir);
-            AudioDevice.MicrophoneFile = Speech("mic.txt", "hello world", "good morning");
-            AudioDevice.SpeakerFile = Speech("speaker.txt", "from the speaker");
-            AudioDevice.SentenceInterval = 20;
+            Environment.SetEnvironmentVariable("EVRITRA_SPEECH_MIC", Speech("mic.txt", "hello world", "good morning"));
+            Environment.SetEnvironmentVariable("EVRITRA_SPEECH_SPEAKER", Speech("speaker.txt", "from the speaker"));
+            Environment.SetEnvironmentVariable("EVRITRA_SPEECH_INTERVAL_MS", "20");
 
             // View models other tests built stay subscribed to this singleton, and their handlers
             // need WPF, which Mono cannot load: each test starts with its own subscribers only.
@@ -213,7 +213,7 @@ namespace Evritra.Voice.Tests.Speech
         [MemberData(nameof(BadRequests))]
         public void ABadStart_IsRefused_AndTheTranslatorShowsTheError(TranslationRequestData request, string microphone)
         {
-            if (microphone == null) AudioDevice.MicrophoneFile = Path.Combine(_dir, "absent.txt");
+            if (microphone == null) Environment.SetEnvironmentVariable("EVRITRA_SPEECH_MIC", Path.Combine(_dir, "absent.txt"));
 
             var content = request == null ? null : new ContentData { ContentType = typeof(TranslationRequestData), Content = request };
             OnSend(this, new ClientMessage { Msg = "Translation", Command = "Translation_Start", Content = content });

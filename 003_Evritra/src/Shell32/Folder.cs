@@ -9,6 +9,8 @@ namespace Shell32
     /// The declared members must stay in type-library order, because an embedded interop interface
     /// binds by vtable slot.
     /// </summary>
+    [TypeIdentifier("000214e6-0000-0000-c000-000000000046", "Shell32.Folder")]
+    [CompilerGenerated]
     [DefaultMember("Title")]
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
     [ComImport]

@@ -10,6 +10,7 @@ namespace Shell32
     /// </summary>
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
     [DefaultMember("Name")]
+    [CompilerGenerated]
     [ComImport]
     public interface FolderItem
     {

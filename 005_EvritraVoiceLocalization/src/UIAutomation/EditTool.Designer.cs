@@ -403,23 +403,5 @@ namespace Evritra.Voice.Localization.UIAutomation {
                 return ResourceManager.GetString("Yellow", resourceCulture);
             }
         }
-        
-        public static string AIMeeting_Title_Appointment {
-            get {
-                return ResourceManager.GetString("AIMeeting_Title_Appointment", resourceCulture);
-            }
-        }
-        
-        public static string AIMeeting_Title_Meeting {
-            get {
-                return ResourceManager.GetString("AIMeeting_Title_Meeting", resourceCulture);
-            }
-        }
-        
-        public static string AIMeeting_Button {
-            get {
-                return ResourceManager.GetString("AIMeeting_Button", resourceCulture);
-            }
-        }
     }
 }

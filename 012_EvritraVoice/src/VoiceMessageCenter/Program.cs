@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Interop;
 using Evritra.Voice.Common;
 using Evritra.Voice.VoiceHelper;
+using Evritra.Voice.VoiceHelper.Common;
 
 namespace Evritra.Voice.VoiceMessageCenter
 {

@@ -24,15 +24,16 @@ namespace Windows.ApplicationModel.Background
     {
         private static readonly Dictionary<Guid, IBackgroundTaskRegistration> _tasks = new Dictionary<Guid, IBackgroundTaskRegistration>();
 
+        private readonly Guid _taskId = Guid.NewGuid();
+
         internal BackgroundTaskRegistration(string name, string taskEntryPoint, IBackgroundTrigger trigger)
         {
-            TaskId = Guid.NewGuid();
             Name = name;
             TaskEntryPoint = taskEntryPoint;
             Trigger = trigger;
             lock (_tasks)
             {
-                _tasks[TaskId] = this;
+                _tasks[_taskId] = this;
             }
         }
 
@@ -47,8 +48,6 @@ namespace Windows.ApplicationModel.Background
             }
         }
 
-        public Guid TaskId { get; }
-
         public string Name { get; }
 
         internal string TaskEntryPoint { get; }
@@ -59,7 +58,7 @@ namespace Windows.ApplicationModel.Background
         {
             lock (_tasks)
             {
-                _tasks.Remove(TaskId);
+                _tasks.Remove(_taskId);
             }
         }
     }

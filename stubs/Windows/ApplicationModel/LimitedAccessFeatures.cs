@@ -13,13 +13,10 @@ namespace Windows.ApplicationModel
 
     public sealed class LimitedAccessFeatureRequestResult
     {
-        internal LimitedAccessFeatureRequestResult(string featureId, LimitedAccessFeatureStatus status)
+        internal LimitedAccessFeatureRequestResult(LimitedAccessFeatureStatus status)
         {
-            FeatureId = featureId;
             Status = status;
         }
-
-        public string FeatureId { get; }
 
         public LimitedAccessFeatureStatus Status { get; }
     }
@@ -28,7 +25,7 @@ namespace Windows.ApplicationModel
     {
         public static LimitedAccessFeatureRequestResult TryUnlockFeature(string featureId, string token, string attestation)
         {
-            return new LimitedAccessFeatureRequestResult(featureId, LimitedAccessFeatureStatus.Unavailable);
+            return new LimitedAccessFeatureRequestResult(LimitedAccessFeatureStatus.Unavailable);
         }
     }
 }

@@ -10,7 +10,6 @@ namespace Windows.Devices.Enumeration
     public class EnclosureLocation
     {
         public bool InLid { get; set; }
-        public bool InDock { get; set; }
     }
 
     public class DeviceInformation

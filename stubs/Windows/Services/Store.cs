@@ -125,14 +125,12 @@ namespace Windows.Services.Store
 
     public sealed class StoreConsumableResult
     {
-        internal StoreConsumableResult(StoreConsumableStatus status, Guid trackingId)
+        internal StoreConsumableResult(StoreConsumableStatus status)
         {
             Status = status;
-            TrackingId = trackingId;
         }
 
         public StoreConsumableStatus Status { get; }
-        public Guid TrackingId { get; }
         public uint BalanceRemaining { get; }
         public Exception ExtendedError { get; }
     }
@@ -222,12 +220,12 @@ namespace Windows.Services.Store
         /// </summary>
         public IAsyncOperation<StoreConsumableResult> ReportConsumableFulfillmentAsync(string productStoreId, uint quantity, Guid trackingId)
         {
-            return AsyncOperation<StoreConsumableResult>.FromResult(new StoreConsumableResult(StoreConsumableStatus.InsufficentQuantity, trackingId));
+            return AsyncOperation<StoreConsumableResult>.FromResult(new StoreConsumableResult(StoreConsumableStatus.InsufficentQuantity));
         }
 
         public IAsyncOperation<StoreConsumableResult> GetConsumableBalanceRemainingAsync(string productStoreId)
         {
-            return AsyncOperation<StoreConsumableResult>.FromResult(new StoreConsumableResult(StoreConsumableStatus.Succeeded, Guid.Empty));
+            return AsyncOperation<StoreConsumableResult>.FromResult(new StoreConsumableResult(StoreConsumableStatus.Succeeded));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using Evritra.Voice.Common;
 using Evritra.Voice.Localization.Service;
+using Evritra.Voice.VoiceHelper.Common;
 using System;
 using System.Diagnostics;
 using System.Linq;

@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using System.Windows.Input;
 using Evritra.Voice.VoiceHelper.ViewModel;
 using Evritra.Voice.VoiceHelper.Controls;
+using Evritra.Voice.VoiceHelper.Common;
 using System.Windows.Interop;
 using Evritra.Voice.Common;
 

@@ -4,10 +4,9 @@ using Evritra.Voice.VoiceClientModule.Module.AppControl;
 namespace Evritra.Voice.Common
 {
     /// <summary>
-    /// Native calls shared by the action engine and VoiceHelper. Partial, so other files of this
-    /// assembly add their own members.
+    /// Native calls shared by the action engine and VoiceHelper.
     /// </summary>
-    public static partial class Native
+    public static class Native
     {
         /// <summary>
         /// Activates the Store app with the given app user model id (PackageFamily!AppId) and

@@ -29,13 +29,5 @@ namespace Evritra.Voice.DataModels
     }
 }
 
-namespace Evritra.Voice.DataModels.DCCS
-{
-    /// <summary>
-    /// The DCCS result version that the skill modules accept.
-    /// </summary>
-    internal static class DCCSVersion
-    {
-        internal const string Current = "2.0";
-    }
-}
+// ValueHelper imports this namespace, which holds nothing of its own.
+namespace Evritra.Voice.DataModels.DCCS { }

@@ -89,12 +89,6 @@ namespace Evritra.Voice.Message
         public ChannelState State { get; private set; }
 
         /// <summary>
-        /// The "data" of the service's register answer (cognitiveenabled, translationenabled,
-        /// dictationenabled).
-        /// </summary>
-        public JToken RegisterData { get; private set; }
-
-        /// <summary>
         /// In milliseconds: how long a request waits for its answer (10 seconds, as the service).
         /// </summary>
         public int MessageTimeout { get; set; } = 10000;
@@ -102,7 +96,7 @@ namespace Evritra.Voice.Message
         /// <summary>
         /// In milliseconds: the wait before connecting again after the channel was lost.
         /// </summary>
-        public int ReconnectInterval { get; set; } = 5000;
+        public int ReconnectInterval { get; } = 5000;
 
         /// <summary>
         /// A request or push from the service. It is raised on the channel's reading thread, so a
@@ -248,7 +242,6 @@ namespace Evritra.Voice.Message
 
                 if (content != null && content["result"]?.ToString() == "success")
                 {
-                    RegisterData = content["data"];
                     SetState(ChannelState.ChannelConnected);
                     Logger.Instance.Info(ClassName, "Register", "Registered as {0}", _name);
                 }

@@ -9,7 +9,7 @@ namespace Evritra.Voice.Util
     /// </summary>
     public static class Paths
     {
-        public static string DataFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evritra", "QUATAVIK");
+        public static string DataFolder { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Evritra", "QUATAVIK");
 
         public static string SettingsProfilesFilename => InDataFolder("SettingsProfiles.json");
         public static string WindowLayoutsFilename => InDataFolder("WindowLayouts.json");
