@@ -11,6 +11,7 @@ using Evritra.Voice.VoiceClientModule;
 using Evritra.Voice.VoiceSpeechService;
 using Evritra.Voice.VoiceViewModel;
 using Evritra.Voice.VoiceViewModel.EvritraID;
+using Evritra.Voice.VoiceViewModel.Model;
 using MvaActivation.Win32;
 
 namespace GlobalPresenter
@@ -58,6 +59,11 @@ namespace GlobalPresenter
             Task.Run(() => InitialEngine(CultureInfoManager.CurrentUICulture.Name));
 
             ViewHost.Initial(_router);
+            // The first start: no area is chosen yet.
+            if (string.IsNullOrEmpty(NativeWrapper.ClientReadProfileFromLVAconf("setting", "EndPoint", null)))
+            {
+                ViewModelManager.Instance.RaiseMainWindowEvent(MainWindowEventType.ShowOOBE);
+            }
             _router.Start();
 
             ViewModelManager.Instance.StartMeetingReminder();

@@ -140,7 +140,8 @@ namespace GlobalPresenter
 
         /// <summary>
         /// {"msg": module or service type, "command", "content"}: content for a view model, else a
-        /// module operation. A failure is answered here; a module answers its own success.
+        /// module operation. Content is answered here, unless its view model answers it (KGMusic);
+        /// of an operation, a failure is answered here and a module answers its own success.
         /// </summary>
         private void RouteOperation(JObject json, string message, ushort serialnum)
         {
@@ -149,7 +150,10 @@ namespace GlobalPresenter
             if (Enum.TryParse(service, out ServiceType type) && ContentHandlers.TryGetValue(type, out Func<string, ushort, bool> parse))
             {
                 bool parsed = parse(json["content"]?.ToString(Formatting.None), serialnum);
-                ChannelClient.Instance.ResponseMessage(MessageAssembler.ResponseStatus(type, command, parsed ? 0 : 1, service, "", ""), serialnum);
+                if (type != ServiceType.KGMusic)
+                {
+                    ChannelClient.Instance.ResponseMessage(MessageAssembler.ResponseStatus(type, command, parsed ? 0 : 1, service, "", ""), serialnum);
+                }
             }
             else if (!VoiceClientModuleController.Instance.ProcessOperation(service, message, serialnum, out string response))
             {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 
 using Evritra.Voice.Common;
 using Evritra.Voice.DataModels;
+using Evritra.Voice.DataModels.UI;
 using Evritra.Voice.ModulePlugin;
 using Evritra.Voice.Service.SkillModules;
 using Newtonsoft.Json;
@@ -16,7 +17,8 @@ namespace Evritra.Voice.AssistantService
     /// The service's controller: runs the channel (ModulePlugin), the skill modules and the speech
     /// handling, and routes what the clients send: a Cognition intent is performed and answered on
     /// its serial number with a SkillIntentCallback, a speech message goes to the speech handling,
-    /// and anything else is content for the main client, whose answer goes back to the sender.
+    /// the main client's EvritraID account is answered with its VSI status, and anything else is
+    /// content for the main client, whose answer goes back to the sender.
     /// </summary>
     public class VoiceServiceController
     {
@@ -158,6 +160,15 @@ namespace Evritra.Voice.AssistantService
             if (MessageParser.ParseStringToMessage(e.Message, out ClientMessage message)
                 && VoiceSpeechController.Instance.ProcessClientMessage(e.Clienttype.ToString(), e.Serialnum, message))
             {
+                return;
+            }
+
+            // EvritraID_Login or _Logout: the VSI status is the account's token from the sign-in
+            // service, empty when signed out.
+            if (message?.Content?.Content is EvritraIDData account)
+            {
+                VSIStatusData status = new VSIStatusData { Token = account.Token, EvritraId = account.UserID };
+                _modulePlugin?.ResponseMessage(JsonConvert.SerializeObject(new ServiceMessageCallback { Result = true, ContentType = typeof(VSIStatusData), Content = status }), e.Clienttype, e.Serialnum);
                 return;
             }
 

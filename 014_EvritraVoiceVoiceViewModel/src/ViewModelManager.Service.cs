@@ -3,6 +3,7 @@ using Evritra.Voice.DataModels.UI;
 using Evritra.Voice.VoiceClientModule;
 using Evritra.Voice.VoiceSpeechService;
 using Evritra.Voice.VoiceViewModel.NamedPipe;
+using Evritra.Voice.VoiceViewModel.ViewModel.Subtitle;
 using Newtonsoft.Json;
 
 namespace Evritra.Voice.VoiceViewModel
@@ -13,12 +14,13 @@ namespace Evritra.Voice.VoiceViewModel
     public partial class ViewModelManager
     {
         /// <summary>
-        /// Called once by the main client at start: hands the speech service's messages to the
-        /// service, and opens the subtitle window's pipe.
+        /// Called once by the main client at start: creates the subtitle view model, hands the
+        /// speech service's messages to the service, and opens the subtitle window's pipe.
         /// </summary>
         public void Initial()
         {
             Logger.Instance.Info(ClassName, "Initial", "Begin");
+            SubtitleViewModelInstance = SubtitleViewModelInstance ?? new SubtitleViewModelManager();
             SpeechServiceManager.Instance.SendMessageToServiceEvent -= Speech_SendMessageToService;
             SpeechServiceManager.Instance.SendMessageToServiceEvent += Speech_SendMessageToService;
             WcfNamedPipeServiceHost.Instance.Open();
@@ -46,7 +48,7 @@ namespace Evritra.Voice.VoiceViewModel
 
         /// <summary>
         /// Tells the service that the EvritraID account signed in or out; the command is
-        /// "EvritraID_Login" or "EvritraID_Logout".
+        /// "EvritraID_Login" or "EvritraID_Logout". The service answers with the VSI status.
         /// </summary>
         public void SendMessageToService_EvritraIDInfo(EvritraIDData evritraID, string command)
         {
@@ -58,7 +60,14 @@ namespace Evritra.Voice.VoiceViewModel
                 Content = new ContentData
                 {
                     Name = "EvritraID",
+                    ContentType = typeof(EvritraIDData),
                     Content = JsonConvert.SerializeObject(evritraID)
+                }
+            }, (reason, reply) =>
+            {
+                if (MessageParser.ParseStringToServiceMessageCallback(reply, out ServiceMessageCallback callback) && callback.Content is VSIStatusData status)
+                {
+                    ChangeVSIStatus(status);
                 }
             });
         }

@@ -44,20 +44,11 @@ namespace Evritra.Voice.VoiceViewModel
         #region View models
         public SettingViewModel SettingViewModelInstance { get; private set; }
 
-        private SubtitleViewModelManager _subtitleViewModel;
         /// <summary>
-        /// Created on first use, since it subscribes to the speech service at creation.
+        /// Created by Initial, before the speech capabilities arrive: its config reaches it through
+        /// this property when they do.
         /// </summary>
-        public SubtitleViewModelManager SubtitleViewModelInstance
-        {
-            get
-            {
-                lock (_sLock)
-                {
-                    return _subtitleViewModel ?? (_subtitleViewModel = new SubtitleViewModelManager());
-                }
-            }
-        }
+        public SubtitleViewModelManager SubtitleViewModelInstance { get; private set; }
         #endregion
 
         #region Events for the main client

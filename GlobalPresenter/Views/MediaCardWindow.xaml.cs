@@ -21,8 +21,19 @@ namespace GlobalPresenter.Views
             _viewModel = viewModel;
             DataContext = viewModel;
             viewModel.InvokeScriptEvent = script => Browser.InvokeScript(script)?.ToString();
+            viewModel.ProcessMediaCardInfoEvent = info => RunInPage(MessageInfoType.MediaCard, info.Message);
+            viewModel.ProcessCommonCmdInfoEvent = info => RunInPage(MessageInfoType.CommonCommand, info.Message);
             Loaded += (s, e) => _viewModel.SetEventWaitHandle();
             Browser.LoadCompleted += (s, e) => _viewModel.SetEventWaitHandle();
+        }
+
+        /// <summary>
+        /// Runs the card's call in its page; the page's reply is the answer.
+        /// </summary>
+        private MCProcessResultInfo RunInPage(MessageInfoType type, string call)
+        {
+            MCProcessResult result = _viewModel.ParseWebResponse(_viewModel.InvokeScriptEvent(call), out string response);
+            return new MCProcessResultInfo { MsgType = type, Result = result, Response = response };
         }
 
         /// <summary>

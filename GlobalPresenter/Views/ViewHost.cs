@@ -433,13 +433,14 @@ namespace GlobalPresenter
                     });
                     break;
                 case "ActivateTranslation":
-                    OnUiPost(() => { if (on) OpenTranslator(false); else EndTranslator(); });
+                    OnUiPost(() => { if (on) OpenTranslator(true); else EndTranslator(); });
                     break;
                 case "ActivateVoiceInput":
-                    OnUiPost(() => { if (on) OpenVoiceInput(false); else CloseVoiceInput(); });
+                    OnUiPost(() => { if (on) OpenVoiceInput(true); else CloseVoiceInput(); });
                     break;
                 case "AddWidget":
                 case "Music_Prompt":
+                case "MeetingArrange":
                     WidgetData widget = JsonConvert.DeserializeObject<WidgetData>(action.ActionData ?? "{}");
                     OnUiPost(() => ShowPanel(widget));
                     break;

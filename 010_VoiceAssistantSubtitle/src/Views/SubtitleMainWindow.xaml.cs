@@ -467,13 +467,13 @@ namespace VoiceAssistantSubtitle.Views
         #region TextSettingControl
 
         /// <summary>
-        /// 字体设置按钮的处理逻辑
+        /// 开始/停止字幕按钮的处理逻辑
         /// </summary>
         /// <param name="sender">object</param>
         /// <param name="e">RoutedEventArgs</param>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-
+            this._viewModel.StartStopCommand.Execute(null);
         }
 
         private void TextSettingControl_FontSizeChanged(object sender, RoutedEventArgs e)

@@ -142,9 +142,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Subtitle
             LanguageDesc = transInfo?.description;
             // This runs on every source or target change, even when the description is null. While
             // the first language is being set, the other is still the empty item, so a null
-            // description is pushed at that point. It goes to the subtitle window directly, as the
-            // subtitle view model's command does: this config is built inside that view model.
-            NamedPipe.WcfNamedPipeCallbackProxy.Instance.ChageLanguageDesc(LanguageDesc);
+            // description is pushed at that point.
+            ViewModelManager.Instance.SubtitleViewModelInstance.ChageLanguageDescCommand.Execute(LanguageDesc);
         }
         #endregion
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Evritra.Voice.DataModels
 {
     /// <summary>
-    /// The ActionData of a widget action (AddWidget, Music_Prompt): the card's values and the
-    /// intent that asked for it.
+    /// The ActionData of a widget action (AddWidget, Music_Prompt, MeetingArrange): the card's
+    /// values and the intent that asked for it.
     /// </summary>
     public class WidgetData
     {
