@@ -8,6 +8,7 @@ using Evritra.Voice.DataModels;
 using Evritra.Voice.DataModels.UI;
 using Evritra.Voice.ModulePlugin;
 using Evritra.Voice.Service.SkillModules;
+using Evritra.Voice.SpeechHost;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -163,11 +164,10 @@ namespace Evritra.Voice.AssistantService
                 return;
             }
 
-            // EvritraID_Login or _Logout: the VSI status is the account's token from the sign-in
-            // service, empty when signed out.
+            // EvritraID_Login or _Logout: the VSI status is the token service's token for the account.
             if (message?.Content?.Content is EvritraIDData account)
             {
-                VSIStatusData status = new VSIStatusData { Token = account.Token, EvritraId = account.UserID };
+                VSIStatusData status = new VSIStatusData { Token = new CloudSpeechService().IssueToken(account.Token), EvritraId = account.UserID };
                 _modulePlugin?.ResponseMessage(JsonConvert.SerializeObject(new ServiceMessageCallback { Result = true, ContentType = typeof(VSIStatusData), Content = status }), e.Clienttype, e.Serialnum);
                 return;
             }
