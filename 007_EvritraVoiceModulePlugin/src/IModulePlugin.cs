@@ -15,6 +15,11 @@ namespace Evritra.Voice.ModulePlugin
 
         event EventHandler<ModulePluginMessageEventArgs> PluginMessageEvent;
 
+        /// <summary>
+        /// A registered client left the channel.
+        /// </summary>
+        event EventHandler<ClientType> ClientLogoutEvent;
+
         bool Init();
 
         void UnInit();

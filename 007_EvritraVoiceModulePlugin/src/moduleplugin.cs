@@ -10,6 +10,7 @@ namespace Evritra.Voice.ModulePlugin
 
         public event EventHandler<ActiveServiceEventArgs> ActiveServiceEvent;
         public event EventHandler<ModulePluginMessageEventArgs> PluginMessageEvent;
+        public event EventHandler<ClientType> ClientLogoutEvent;
 
         public ModulePlugin()
         {
@@ -99,6 +100,7 @@ namespace Evritra.Voice.ModulePlugin
 
                 case MessageNotify.ClientLogout:
                     {
+                        this.ClientLogoutEvent?.Invoke(this, clienttype);
                         ServiceType service = MessageAssembler.ClientTypeToServiceType(clienttype);
                         if (service != ServiceType.ServiceTypeUnknown)
                         {

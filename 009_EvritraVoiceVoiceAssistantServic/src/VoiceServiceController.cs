@@ -77,6 +77,7 @@ namespace Evritra.Voice.AssistantService
             _modulePlugin = new ModulePlugin.ModulePlugin();
             _modulePlugin.PluginMessageEvent += OnPluginMessage;
             _modulePlugin.ActiveServiceEvent += OnActiveService;
+            _modulePlugin.ClientLogoutEvent += OnClientLogout;
             bool result = _modulePlugin.Init();
 
             Logger.Instance.Info(ClassName, "Initial", "End, result={0}", result);
@@ -95,6 +96,7 @@ namespace Evritra.Voice.AssistantService
                 _modulePlugin.UnInit();
                 _modulePlugin.PluginMessageEvent -= OnPluginMessage;
                 _modulePlugin.ActiveServiceEvent -= OnActiveService;
+                _modulePlugin.ClientLogoutEvent -= OnClientLogout;
                 _modulePlugin = null;
             }
             VoiceSpeechController.Instance.Unintial();
@@ -223,6 +225,14 @@ namespace Evritra.Voice.AssistantService
         private void OnActiveService(object sender, ActiveServiceEventArgs e)
         {
             Logger.Instance.Info(ClassName, "OnActiveService", "{0} active={1}", e.Service, e.IsActived);
+        }
+
+        /// <summary>
+        /// A client that left the channel keeps no speech session.
+        /// </summary>
+        private void OnClientLogout(object sender, ClientType clientType)
+        {
+            VoiceSpeechController.Instance.ClientLeft(clientType.ToString());
         }
 
         #endregion

@@ -116,6 +116,21 @@ namespace Evritra.Voice.AssistantService
             }
         }
 
+        /// <summary>
+        /// Ends the session of a client that left the channel, so that it can start one again.
+        /// </summary>
+        public void ClientLeft(string clientName)
+        {
+            Logger.Instance.Info(ClassName, "ClientLeft", "client={0}", clientName);
+            lock (_sessionLock)
+            {
+                if (_session != null && _session.ClientName == clientName)
+                {
+                    StopSession();
+                }
+            }
+        }
+
         #endregion
 
         #region Session
