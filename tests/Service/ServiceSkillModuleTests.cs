@@ -55,15 +55,15 @@ namespace Evritra.Voice.Tests.Service
         [Fact]
         public void ServiceHandledSkill_TakesACardsInputFromTheFirstPropertyValue_WithoutCreatingItsResponseAgain()
         {
-            DCCSResponseData card = Intent("Speaker", "UIInput_QUATAVIK");
-            card.Properties = new[] { new PropertyData { Key = "Entry", Values = new[] { "{\"VolumeValue\":30}" } } };
+            DCCSResponseData card = Intent("Microphone", "UIInput_QUATAVIK");
+            card.Properties = new[] { new PropertyData { Key = "Entry", Values = new[] { "{\"MicrophoneOnOff\":false}" } } };
 
             SkillModuleResult result = Perform(card);
 
             Assert.Equal(ProcessResult.Success, result.Result);
-            Assert.Equal(string.Format(SpeechStrings.Speaker_VolumeChange, 30), result.Response);
+            Assert.Equal(SpeechStrings.Microphone_UnchangedMute, result.Response);
             WidgetData widget = JsonConvert.DeserializeObject<WidgetData>(result.Action.ActionData);
-            Assert.Equal(30L, widget.EntityValues["VolumeValue"]);
+            Assert.Equal(false, widget.EntityValues["MicrophoneOnOff"]);
             Assert.Equal("UIInput_QUATAVIK", widget.DCCSResponse.Action);
         }
 

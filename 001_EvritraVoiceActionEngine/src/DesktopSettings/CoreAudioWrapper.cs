@@ -9,8 +9,8 @@ namespace Evritra.Voice.Common
 {
     /// <summary>
     /// Volume and mute of the default speaker and microphone through Windows Core Audio (NAudio's
-    /// MMDevice API), and their change notifications. Where there is no such device, reads give 0
-    /// or false and writes do nothing.
+    /// MMDevice API), and their change notifications. Where there is no such device, reads and writes
+    /// throw, so that the callers give their own failure answers.
     /// </summary>
     public static class CoreAudioWrapper
     {
@@ -35,48 +35,52 @@ namespace Evritra.Voice.Common
             }
         }
 
-        private static T WithDevice<T>(DataFlow flow, Func<MMDevice, T> read, T none)
+        private static T WithDevice<T>(DataFlow flow, Func<MMDevice, T> read)
         {
-            var device = GetDefault(flow);
-            if (device == null)
-            {
-                return none;
-            }
-            using (device)
+            using (var device = GetDefault(flow) ?? throw new InvalidOperationException($"No default {flow} device"))
             {
                 return read(device);
             }
         }
 
-        public static bool IsSpeakerAvailable() => WithDevice(DataFlow.Render, d => true, false);
+        private static bool IsAvailable(DataFlow flow)
+        {
+            using (var device = GetDefault(flow))
+            {
+                return device != null;
+            }
+        }
 
-        public static bool IsMicAvailable() => WithDevice(DataFlow.Capture, d => true, false);
+        public static bool IsSpeakerAvailable() => IsAvailable(DataFlow.Render);
+
+        public static bool IsMicAvailable() => IsAvailable(DataFlow.Capture);
 
         /// <summary>
         /// The speaker volume, 0 to 100.
         /// </summary>
-        public static int GetVolume() => WithDevice(DataFlow.Render, d => (int)Math.Round(d.AudioEndpointVolume.MasterVolumeLevelScalar * 100), 0);
+        public static int GetVolume() => WithDevice(DataFlow.Render, d => (int)Math.Round(d.AudioEndpointVolume.MasterVolumeLevelScalar * 100));
 
         public static void SetVolume(int value)
         {
             float level = Math.Max(0, Math.Min(100, value)) / 100f;
-            WithDevice(DataFlow.Render, d => { d.AudioEndpointVolume.MasterVolumeLevelScalar = level; return true; }, false);
+            WithDevice(DataFlow.Render, d => { d.AudioEndpointVolume.MasterVolumeLevelScalar = level; return true; });
         }
 
-        public static bool GetMute() => WithDevice(DataFlow.Render, d => d.AudioEndpointVolume.Mute, false);
+        public static bool GetMute() => WithDevice(DataFlow.Render, d => d.AudioEndpointVolume.Mute);
 
-        public static void SetMute(bool mute) => WithDevice(DataFlow.Render, d => { d.AudioEndpointVolume.Mute = mute; return true; }, false);
+        public static void SetMute(bool mute) => WithDevice(DataFlow.Render, d => { d.AudioEndpointVolume.Mute = mute; return true; });
 
-        public static bool GetMicMute() => WithDevice(DataFlow.Capture, d => d.AudioEndpointVolume.Mute, false);
+        public static bool GetMicMute() => WithDevice(DataFlow.Capture, d => d.AudioEndpointVolume.Mute);
 
-        public static void SetMicMute(bool mute) => WithDevice(DataFlow.Capture, d => { d.AudioEndpointVolume.Mute = mute; return true; }, false);
+        public static void SetMicMute(bool mute) => WithDevice(DataFlow.Capture, d => { d.AudioEndpointVolume.Mute = mute; return true; });
 
         /// <summary>
-        /// True when one of the named processes (names without ".exe", any case) plays sound now.
+        /// True when one of the named processes (names without ".exe", any case) plays sound now;
+        /// false with no speaker.
         /// </summary>
         public static bool IsAudioActivity(List<string> processNames)
         {
-            if (processNames == null || processNames.Count == 0)
+            if (processNames == null || processNames.Count == 0 || !IsSpeakerAvailable())
             {
                 return false;
             }
@@ -104,7 +108,7 @@ namespace Evritra.Voice.Common
                     }
                 }
                 return false;
-            }, false);
+            });
         }
 
         /// <summary>
