@@ -83,7 +83,7 @@ namespace Evritra.Voice.Client.SkillModules.Modules
             {
                 Logger.Instance.Info(ClassName, nameof(SaveLayout), "No layoutName given, nothing to be done.");
 
-                info.Response = SpeechStrings.WindowManagement_NoLayout;
+                info.Response = string.Format(SpeechStrings.WindowManagement_NoLayout, layoutName);
                 info.Result = ProcessResult.NotSuccessful;
             }
             else
@@ -113,7 +113,7 @@ namespace Evritra.Voice.Client.SkillModules.Modules
             {
                 Logger.Instance.Info(ClassName, nameof(OpenLayout), "No layoutName given, nothing to be done.");
 
-                info.Response = SpeechStrings.WindowManagement_NoLayout;
+                info.Response = string.Format(SpeechStrings.WindowManagement_NoLayout, layoutName);
                 info.Result = ProcessResult.NotSuccessful;
             }
             else if (LayoutManager.Instance.TryOpenLayoutWithName(layoutName, out int failedLaunchItems, true, true))
@@ -133,7 +133,7 @@ namespace Evritra.Voice.Client.SkillModules.Modules
             {
                 // Failure to open the layout gets the same reply as a missing name.
                 Logger.Instance.Info(ClassName, nameof(OpenLayout), $"Unable to open layout");
-                info.Response = SpeechStrings.WindowManagement_NoLayout;
+                info.Response = string.Format(SpeechStrings.WindowManagement_NoLayout, layoutName);
                 info.Result = ProcessResult.NotSuccessful;
             }
 

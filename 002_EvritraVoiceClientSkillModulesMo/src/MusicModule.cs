@@ -88,7 +88,7 @@ namespace Evritra.Voice.Client.SkillModules.Modules
                         else
                         {
                             Logger.Instance.Warn(ClassName, nameof(ExecuteResponse), "Can not open KuGou player.");
-                            result.Response = SpeechStrings.KuGOMusic_NoPlay;
+                            result.Response = string.Format(SpeechStrings.KuGOMusic_NoPlay, HttpUtility.ParseQueryString(new Uri(uri).Query)["keyword"]);
                             result.Result = ProcessResult.Fail;
                         }
                     }
@@ -144,7 +144,7 @@ namespace Evritra.Voice.Client.SkillModules.Modules
                 else
                 {
                     Logger.Instance.Warn(ClassName, nameof(ExecuteResponse), "Can not control KuGou command.");
-                    result.Response = SpeechStrings.KuGOMusic_NoPlay;
+                    result.Response = string.Format(SpeechStrings.KuGOMusic_NoPlay, dccsData.Action);
                     result.Result = ProcessResult.Fail;
                 }
             }
@@ -167,7 +167,7 @@ namespace Evritra.Voice.Client.SkillModules.Modules
         {
             // Defaults returned with false: an empty command and the generic no-play reply.
             command = "";
-            feedback = SpeechStrings.KuGOMusic_NoPlay;
+            feedback = string.Format(SpeechStrings.KuGOMusic_NoPlay, dccsData.Action);
             // The search kind comes from the parsed type. Each branch below URL-encodes the
             // keyword, so spaces and non-ASCII names survive in the query string.
             var data = ParseArgumentsFromDCCSResponseData(dccsData.Properties);

@@ -96,7 +96,7 @@ namespace Evritra.Voice.Service.SkillModules.Modules
                 // widget deactivate action.
                 if (!IsKugouRunning())
                 {
-                    skillResult.Response = SpeechStrings.KuGOMusic_NoPlay;
+                    skillResult.Response = string.Format(SpeechStrings.KuGOMusic_NoPlay, dccsData.Action);
                     skillResult.Result = ProcessResult.Failure;
                     skillResult.Action = new SkillResultActionData
                     {
