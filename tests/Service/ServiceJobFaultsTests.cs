@@ -11,9 +11,7 @@ using Evritra.Voice.Localization.Skills;
 using Evritra.Voice.Message;
 using Evritra.Voice.ModulePlugin;
 using Evritra.Voice.Service.SkillModules;
-using Evritra.Voice.SpeechHost;
 using Evritra.Voice.Tests.Channel;
-using Evritra.Voice.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -64,7 +62,7 @@ namespace Evritra.Voice.Tests.Service
         {
             string mic = Path.GetTempFileName();
             File.WriteAllText(mic, "hello world");
-            AudioDevice.MicrophoneFile = mic;
+            Environment.SetEnvironmentVariable("EVRITRA_SPEECH_MIC", mic);
             VoiceServiceController.Instance.Initial(null);
             try
             {
@@ -121,26 +119,16 @@ namespace Evritra.Voice.Tests.Service
         [Fact]
         public void LayoutAndMusic_NameWhatWasAskedFor()
         {
-            string saved = Paths.DataFolder;
-            Paths.DataFolder = Path.Combine(Path.GetTempPath(), "evritra-layouts-" + Guid.NewGuid().ToString("N"));
-            try
-            {
-                LayoutManager.Instance.Initialize("en");
-                ClientSkillModuleController controller = ClientSkillModuleController.Instance;
-                controller.Initial();
+            LayoutManager.Instance.Initialize("en");
+            ClientSkillModuleController controller = ClientSkillModuleController.Instance;
+            controller.Initial();
 
-                var layout = new DCCSResponseData { Version = "2.0", Module = "DesktopLayout", Action = "LoadLayout", Properties = new[] { new PropertyData { Key = "LayoutName", Values = new[] { "Holiday" } } } };
-                Assert.Equal(string.Format(SpeechStrings.WindowManagement_NoLayout, "holiday"), controller.PerformIntent(controller.GetSkillModule("DesktopLayout"), layout).Response);
+            var layout = new DCCSResponseData { Version = "2.0", Module = "DesktopLayout", Action = "LoadLayout", Properties = new[] { new PropertyData { Key = "LayoutName", Values = new[] { "Holiday" } } } };
+            Assert.Equal(string.Format(SpeechStrings.WindowManagement_NoLayout, "holiday"), controller.PerformIntent(controller.GetSkillModule("DesktopLayout"), layout).Response);
 
-                // No music app takes the kugou-uwp: link here.
-                var music = new DCCSResponseData { Version = "2.0", Module = "Music", Action = "PlayMusic", Properties = new[] { new PropertyData { Key = "singerName", Values = new[] { "Jay Chou" } } } };
-                Assert.Equal(string.Format(SpeechStrings.KuGOMusic_NoPlay, "Jay Chou"), controller.PerformIntent(controller.GetSkillModule("Music"), music).Response);
-            }
-            finally
-            {
-                Directory.Delete(Paths.DataFolder, true);
-                Paths.DataFolder = saved;
-            }
+            // No music app takes the kugou-uwp: link here.
+            var music = new DCCSResponseData { Version = "2.0", Module = "Music", Action = "PlayMusic", Properties = new[] { new PropertyData { Key = "singerName", Values = new[] { "Jay Chou" } } } };
+            Assert.Equal(string.Format(SpeechStrings.KuGOMusic_NoPlay, "Jay Chou"), controller.PerformIntent(controller.GetSkillModule("Music"), music).Response);
         }
     }
 }
