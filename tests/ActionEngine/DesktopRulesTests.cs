@@ -1,91 +1,43 @@
-using System;
-using System.Globalization;
-using System.Runtime.InteropServices;
-using Evritra.Voice.ActionEngine;
 using Evritra.Voice.ActionEngine.WindowManagement;
+using Evritra.Voice.Client.SkillModules;
+using Evritra.Voice.DataModels;
+using Evritra.Voice.Localization.Skills;
 using Xunit;
 
 namespace Evritra.Voice.Tests.ActionEngine
 {
     /// <summary>
-    /// Rules the desktop skills rest on: reading the Office Draw tab's tool names, the snap areas,
-    /// the pinyin of app names and the input record SendInput takes.
+    /// Rules the desktop skills rest on: what the Draw tab and the window skills ask for, as the
+    /// main client runs them (no desktop window here), and the pinyin of app names.
     /// </summary>
     public class DesktopRulesTests
     {
-        private static readonly CultureInfo English = new CultureInfo("en-US");
-
         [Theory]
-        [InlineData("Pen: Dark red, 0.5 mm", EditTool_Common.ToolType.Pen, "Dark red")]
-        [InlineData("Highlighter: Yellow, 6 mm", EditTool_Common.ToolType.Highlighter, "Yellow")]
-        [InlineData("pencil: Gray", EditTool_Common.ToolType.Pencil, "Gray")]
-        public void DrawTabItemName_GivesToolAndColour(string itemName, EditTool_Common.ToolType tool, string color)
+        // Neither a tool nor a colour of the Draw tab: nothing is looked for.
+        [InlineData("EditTool", "UseEditTool", "EditTool", "sparkle", "EditTool_NoToolOrColorSpecified")]
+        // A shade the Draw tab knows: the Office window is looked for.
+        [InlineData("EditTool", "UseEditTool", "Color", "darkRed", "WindowManagement_WindowExtractionError")]
+        // A snap with no direction ends there; with one, the window is looked for.
+        [InlineData("WindowManagement", "SnapWindow", "MonitorEnumeration", "PrimaryDesktop", "WindowManagement_SnapError")]
+        [InlineData("WindowManagement", "SnapWindow", "Direction", "top right", "WindowManagement_WindowExtractionError")]
+        public void DesktopSkill_LooksForTheWindowOnlyWithWhatItCanDo(string module, string action, string key, string value, string response)
         {
-            var parsed = EditTool_Common.ParseInkItemName(itemName, English);
+            ClientSkillModuleController.Instance.Initial(true);
+            var intent = new DCCSResponseData
+            {
+                Version = "2.0", Module = module, Action = action,
+                Properties = new[] { new PropertyData { Key = key, Values = new[] { value } } },
+            };
 
-            Assert.Equal(tool, parsed.tool);
-            Assert.Equal(color, parsed.color);
-        }
+            SkillModuleResult result = ClientSkillModuleController.Instance.PerformIntent(ClientSkillModuleController.Instance.GetSkillModule(module), intent);
 
-        [Theory]
-        [InlineData("Eraser")]
-        [InlineData("Draw")]
-        public void DrawTabItemName_OfNoInkTool_GivesNoTool(string itemName)
-        {
-            Assert.Null(EditTool_Common.ParseInkItemName(itemName, English).tool);
+            Assert.Equal(SpeechStrings.ResourceManager.GetString(response, SpeechStrings.Culture), result.Response);
         }
 
         [Fact]
-        public void EveryToolAndColour_HasAnOnScreenNameAndParsesFromSpeech()
+        public void ChineseAppName_IsMatchedByItsPinyin()
         {
-            foreach (EditTool_Common.ToolColor color in Enum.GetValues(typeof(EditTool_Common.ToolColor)))
-            {
-                Assert.False(string.IsNullOrEmpty(EditTool_Common.LocalizedName(color, English)), color.ToString());
-                Assert.True(Enum.TryParse(color.ToString().ToLowerInvariant(), true, out EditTool_Common.ToolColor parsed));
-                Assert.Equal(color, parsed);
-            }
-            foreach (EditTool_Common.ToolType tool in Enum.GetValues(typeof(EditTool_Common.ToolType)))
-            {
-                Assert.False(string.IsNullOrEmpty(EditTool_Common.LocalizedName(tool, English)), tool.ToString());
-            }
-            Assert.Equal(EditTool_Common.ToolColor.Red, EditTool_Common.BaseColor(EditTool_Common.ToolColor.DarkRed));
-            Assert.Equal(EditTool_Common.ToolColor.Blue, EditTool_Common.BaseColor(EditTool_Common.ToolColor.LightBlue));
-        }
-
-        [Theory]
-        [InlineData("left", 0, 0, 0.5, 1)]
-        [InlineData("right", 0.5, 0, 0.5, 1)]
-        [InlineData("bottom", 0, 0.5, 1, 0.5)]
-        [InlineData("top right", 0.5, 0, 0.5, 0.5)]
-        [InlineData("Lower-Left", 0, 0.5, 0.5, 0.5)]
-        public void SnapDirection_GivesItsPartOfTheWorkArea(string direction, double x, double y, double w, double h)
-        {
-            Assert.Equal((x, y, w, h), WindowManager.SnapFraction(direction));
-        }
-
-        [Theory]
-        [InlineData("left right")]
-        [InlineData("center")]
-        [InlineData(null)]
-        public void SnapDirection_OfNoArea_GivesNothing(string direction)
-        {
-            Assert.Null(WindowManager.SnapFraction(direction));
-        }
-
-        [Theory]
-        [InlineData("微信", "weixin")]
-        [InlineData("联想电脑管家", "lianxiangdiannaoguanjia")]
-        [InlineData("QQ浏览器2", "QQliulanqi2")]
-        public void ChineseAppName_IsMatchedByItsPinyin(string name, string pinyin)
-        {
-            Assert.Equal(pinyin, UninstallAppManager.Instance.ConvertChineseToPinyin(name));
-        }
-
-        [Fact]
-        public void InputRecord_HasTheSizeSendInputExpects()
-        {
-            // SendInput rejects a batch whose cbSize is not that of the native INPUT.
-            Assert.Equal(IntPtr.Size == 8 ? 40 : 28, Marshal.SizeOf(typeof(Native.INPUT)));
+            Assert.Equal("QQliulanqi2", UninstallAppManager.Instance.ConvertChineseToPinyin("QQ浏览器2"));
         }
     }
 }

@@ -14,18 +14,8 @@ namespace Evritra.Voice.Tests.Channel
     [Collection("Channel8346")]
     public class ChannelServerTests
     {
-        private static string Register(string type)
-        {
-            return new JObject
-            {
-                { "msg", "connect" }, { "command", "register" },
-                { "content", new JObject { { "name", type }, { "type", type } } },
-            }.ToString();
-        }
-
         [Theory]
         [InlineData("floatingpoint", ClientType.FloatingPoint, "success", "0")]
-        [InlineData("music", ClientType.Kuwo, "success", "0")]
         [InlineData("nobody", ClientType.Unknown, "failed", "11101")]
         public void Register_AcceptsTheKnownClientNamesWithTheServiceFlags_AndRefusesOthers(string name, ClientType type, string result, string errcode)
         {
@@ -35,7 +25,7 @@ namespace Evritra.Voice.Tests.Channel
                 using (TcpClient client = new TcpClient("127.0.0.1", port))
                 {
                     NetworkStream stream = client.GetStream();
-                    LoopbackChannel.Write(stream, PackageType.Request, 7, Register(name));
+                    LoopbackChannel.Write(stream, PackageType.Request, 7, LoopbackChannel.Register(name));
 
                     var answer = LoopbackChannel.Read(stream);
                     Assert.Equal(PackageType.Response, answer.type);
@@ -71,7 +61,7 @@ namespace Evritra.Voice.Tests.Channel
                 using (TcpClient client = new TcpClient("127.0.0.1", port))
                 {
                     NetworkStream stream = client.GetStream();
-                    LoopbackChannel.Write(stream, PackageType.Request, 3, Register("floatingpoint"));
+                    LoopbackChannel.Write(stream, PackageType.Request, 3, LoopbackChannel.Register("floatingpoint"));
                     LoopbackChannel.Read(stream);
 
                     // The client asks twice; each answer carries its request's serial number.

@@ -76,6 +76,18 @@ namespace Evritra.Voice.Tests.Channel
         }
     
         /// <summary>
+        /// The register request of a client whose name is its type.
+        /// </summary>
+        public static string Register(string type)
+        {
+            return new JObject
+            {
+                { "msg", "connect" }, { "command", "register" },
+                { "content", new JObject { { "name", type }, { "type", type } } },
+            }.ToString();
+        }
+
+        /// <summary>
         /// A raw package on the channel, as a client without ChannelClient sends it.
         /// </summary>
         public static void Write(NetworkStream stream, PackageType type, ushort serial, string json)

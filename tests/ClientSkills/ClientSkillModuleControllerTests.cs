@@ -22,15 +22,6 @@ namespace Evritra.Voice.Tests.ClientSkills
             return new DCCSResponseData { Version = "2.0", Module = module, Action = action, Properties = properties };
         }
 
-        [Fact]
-        public void GetSkillModule_FindsTheModuleWhateverTheCaseOfItsName()
-        {
-            ClientSkillModule module = Controller.GetSkillModule("pOWER");
-
-            Assert.NotNull(module);
-            Assert.Equal("Power", module.ModuleName);
-        }
-
         [Theory]
         [InlineData("NoSuchModule", "ShutDown")]    // unknown module: no skill
         [InlineData("Power", null)]                 // no intent

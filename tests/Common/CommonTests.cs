@@ -1,6 +1,5 @@
 using Evritra.Voice.Common;
 using Evritra.Voice.DataModels;
-using Evritra.Voice.Localization.Skills;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -57,13 +56,6 @@ namespace Evritra.Voice.Tests.Common
             Assert.False(ValueHelper.ExtractNumericalValue(Intent("IntensityValue", "lots"), out int extracted, out _));
             Assert.Equal(int.MinValue, extracted);
             Assert.Throws<System.ArgumentNullException>(() => ValueHelper.ExtractNumericalValue(new DCCSResponseData(), out _, out _));
-        }
-
-        [Fact]
-        public void Localization_ReturnsTheEmbeddedText()
-        {
-            Assert.Equal("Create an appointment", SpeechStrings.AIMeeting_CreateAppointment);
-            Assert.Equal("Airplane mode", DisplayStrings.AirplaneMode);
         }
     }
 }

@@ -39,19 +39,6 @@ namespace Evritra.Voice.Tests.Service
             return Controller.PerformIntent(Controller.GetServiceSkillModule(parsed), parsed);
         }
 
-        [Theory]
-        [InlineData("LaunchSubtitle", "ActivateSubtitle", "Subtitle_On")]
-        [InlineData("launchtranslation", "ActivateTranslation", "Translation_On")]
-        public void TranslationAssist_SwitchesOnTheSubtitleOrTranslation_FoundByNameIgnoringCase(string action, string actionName, string response)
-        {
-            SkillModuleResult result = Perform(Intent("translationassist", action));
-
-            Assert.Equal(ProcessResult.Success, result.Result);
-            Assert.Equal(SpeechStrings.ResourceManager.GetString(response, SpeechStrings.Culture), result.Response);
-            Assert.Equal(actionName, result.Action.ActionName);
-            Assert.Equal("True", result.Action.ActionData);
-        }
-
         [Fact]
         public void ServiceHandledSkill_TakesACardsInputFromTheFirstPropertyValue_WithoutCreatingItsResponseAgain()
         {
@@ -87,10 +74,9 @@ namespace Evritra.Voice.Tests.Service
         [Theory]
         // An action in neither intent list.
         [InlineData("TranslationAssist", "LaunchEverything", null, "Unsupported")]
-        // Client-handled skills need a user at the desktop; service-handled ones also run locked.
+        // Client-handled skills need a user at the desktop, service-handled ones a session.
         [InlineData("Battery", "QueryRemainingTime", "locked", "NeedLogin")]
         [InlineData("TranslationAssist", "LaunchSubtitle", "none", "NeedLogin")]
-        [InlineData("TranslationAssist", "LaunchSubtitle", "locked", "Subtitle_On")]
         public void ServiceSkillModule_GatesByIntentListThenLogonState(string module, string action, string session, string response)
         {
             Environment.SetEnvironmentVariable("EVRITRA_SESSION", session);

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -36,13 +35,6 @@ namespace Evritra.Voice.Tests.Speech
             AudioDevice.MicrophoneFile = Speech("mic.txt", "hello world", "good morning");
             AudioDevice.SpeakerFile = Speech("speaker.txt", "from the speaker");
             AudioDevice.SentenceInterval = 20;
-
-            // View models other tests built stay subscribed to this singleton, and their handlers
-            // need WPF, which Mono cannot load: each test starts with its own subscribers only.
-            foreach (var name in new[] { "SendMessageToServiceEvent", "SpeechTranslationEvent", "SpeechSubtitleEvent", "SpeechVoiceinputEvent" })
-            {
-                typeof(SpeechServiceManager).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_manager, null);
-            }
 
             _manager.Initial();
             _manager.SendMessageToServiceEvent += OnSend;

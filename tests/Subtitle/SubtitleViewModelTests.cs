@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Runtime.Serialization;
 using Evritra.Voice.VoiceViewModel;
@@ -26,8 +27,25 @@ namespace Evritra.Voice.Tests.Subtitle
             }
         }
 
+        /// <summary>
+        /// The main client's subtitle view model stays subscribed to the speech client of its
+        /// domain with handlers that need WPF, so it is built in a domain of its own.
+        /// </summary>
         [Fact]
         public void SendSubtitleViewModel_LoadsTheMainClientsStateIntoTheWindow()
+        {
+            AppDomain domain = AppDomain.CreateDomain("main client", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(LoadTheMainClientsState);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void LoadTheMainClientsState()
         {
             var manager = new SubtitleViewModelManager
             {

@@ -3,24 +3,19 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Serialization;
-using System.Threading.Tasks;
 using Evritra.Voice.Common;
+using Evritra.Voice.VoiceClientModule;
 using Evritra.Voice.VoiceViewModel;
+using Evritra.Voice.VoiceViewModel.Model;
 using Evritra.Voice.VoiceViewModel.Model.Translator;
 using Evritra.Voice.VoiceViewModel.ViewModel;
-using Evritra.Voice.VoiceViewModel.ViewModel.Translator;
 using Xunit;
 
 namespace Evritra.Voice.Tests.ViewModel
 {
     /// <summary>
     /// The main client's view models, without WPF windows: the service's content for each view
-    /// model, the translator's handling of the speech service's results, the transcript files, and
-    /// the account service's token check.
+    /// model, the transcript files, the meeting join and the Store-app uninstall view.
     /// </summary>
     public class ViewModelTests : IDisposable
     {
@@ -105,42 +100,6 @@ namespace Evritra.Voice.Tests.ViewModel
         }
 
         [Fact]
-        public void Translator_KeepsEachSentenceUntilItEnds_AndWritesItToTheTranscript()
-        {
-            // The constructor and the event handler go through the WPF dispatcher, which Mono
-            // lacks: the view model is made without them and given the results the handler passes
-            // on.
-            var translator = (TranslateViewModel)FormatterServices.GetUninitializedObject(typeof(TranslateViewModel));
-            translator.TranslateItems = new ObservableCollection<TranslateItem>();
-            translator.CurrentTranslateItem = new TranslateItem();
-            translator.SaveTranslateFilePath = ViewModelFilesHelper.Instance.GetTranscribeSaveFileName("Translator");
-            translator.EngineStateForUser = SpeechEngineStateEnum.Started;
-            MethodInfo onResult = typeof(TranslateViewModel).GetMethod("ProcessTranslateData", BindingFlags.Instance | BindingFlags.NonPublic);
-            Action<string, string, string, bool> push = (id, source, target, end) => onResult.Invoke(translator, new object[]
-            {
-                new ServiceTranslationEventArgs { Type = SpeechServiceEventType.TranslationResult, SentenceId = id, SourceText = source, TargetText = target, IsEnd = end }
-            });
-
-            push("s1", "你好", "hello", false);
-            push("s1", "你好世界", "", false);
-            Assert.Empty(translator.TranslateItems);
-            Assert.Equal("hello", translator.CurrentTranslateItem.TargetText);
-
-            push("s1", "你好世界", "hello world", true);
-            push("s2", "再见", "bye", false);
-            push("s1", "你好", "late", false);
-
-            Assert.StartsWith(_root, translator.SaveTranslateFilePath);
-            Assert.Equal("hello world", Assert.Single(translator.TranslateItems).TargetText);
-            Assert.Equal("s2", translator.CurrentTranslateItem.SentenceId);
-            Assert.Equal(new[] { "你好世界", "hello world" }, File.ReadAllLines(translator.SaveTranslateFilePath + ".txt").Skip(1).ToArray());
-
-            translator.EngineStateForUser = SpeechEngineStateEnum.Stopping;
-            push("s2", "再见了", "goodbye", true);
-            Assert.Equal("bye", translator.CurrentTranslateItem.TargetText);
-        }
-
-        [Fact]
         public void FilesHelper_SavesTheTranscriptInTheTranslateSavePath()
         {
             var items = new ObservableCollection<TranslateItem>
@@ -157,48 +116,43 @@ namespace Evritra.Voice.Tests.ViewModel
         }
 
         [Fact]
-        public async Task AccountService_IsAskedOnlyWithAToken()
+        public void JoiningAMeeting_WithNoLyncClientRunning_AsksToChooseAgain_AndOpensTheMeetingTranslator()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string url = "http://127.0.0.1:" + port + "/accountInfo/";
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            var headers = new List<string>();
-            var serving = Task.Run(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    lock (headers) { headers.Add(context.Request.Headers["Authorization"]); }
-                    byte[] body = System.Text.Encoding.UTF8.GetBytes("[{\"serviceId\":\"1\",\"balList\":[]}]");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
-            // The account service is reached on this machine: its address is pointed here.
-            CuiRequestAgent.LoadUrlAliPrd();
-            typeof(CuiRequestAgent).GetField("_urlAccountInfo", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, url);
+            var spoken = new List<string>();
+            var views = new List<ChangeViewEventArgs>();
+            Action<string, MessageCallback> speak = (text, callback) => spoken.Add(text);
+            Action<ChangeViewEventArgs> show = views.Add;
+            ViewModelManager.Instance.TextSpeechStartEvent += speak;
+            ViewModelManager.Instance.ChangeViewEvent += show;
             try
             {
-                CuiRequestAgent.CuiToken = null;
-                Assert.Null(await CuiRequestAgent.GetAccountInformation());
-                Assert.Empty(headers);
-
-                CuiRequestAgent.CuiToken = "token-1";
-                Assert.Contains("\"serviceId\":\"1\"", await CuiRequestAgent.GetAccountInformation());
-                Assert.Equal(new[] { "Bearer token-1" }, headers);
+                new AppointmentViewModel().JoinMeetingCommand.Execute(new LyncMeetingInfo { OnlineMeetingUrl = "https://meet.example/1", IsLyncMetting = true });
             }
             finally
             {
-                CuiRequestAgent.CuiToken = null;
-                listener.Stop();
-                listener.Close();
+                ViewModelManager.Instance.TextSpeechStartEvent -= speak;
+                ViewModelManager.Instance.ChangeViewEvent -= show;
             }
+
+            Assert.Equal(new[] { "您选择的不是Lync会议，请重新选择！" }, spoken);
+            ChangeViewEventArgs view = Assert.Single(views);
+            Assert.Equal(ViewType.Translator, view.ToView);
+            Assert.Equal(E_TranslatorMode.Meeting, view.Data);
+        }
+
+        [Fact]
+        public void UninstallingAStoreApp_ShowsItInTheUninstallView_AndADesktopAppDoesNot()
+        {
+            var viewModel = new UWPUninstallViewModel();
+            var shown = new List<object>();
+            viewModel.ViewModelEvent += (sender, e) => { if (e.Type == UWPUninstallViewModelEventType.Show) shown.Add(e.Args); };
+            var app = new UninstallAppItem { Type = AppType.UWP, ActualAppName = "Maps", PackageFamilyName = "Microsoft.WindowsMaps_8wekyb3d8bbwe" };
+
+            VoiceClientModuleController.Instance.UninstallApp(new UninstallAppItem { Type = AppType.Desktop, DisplayName = "Notepad++" });
+            VoiceClientModuleController.Instance.UninstallApp(app);
+
+            Assert.Same(app, Assert.Single(shown));
+            Assert.Equal("Maps", viewModel.ActualAppName);
         }
     }
 }

@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Evritra.Voice.Common;
 using Evritra.Voice.Localization.Service;
 using Evritra.Voice.VoiceHelper.ViewModel;
 using Xunit;
 
 namespace Evritra.Voice.Tests.VoiceHelper
 {
+    /// <summary>
+    /// In the channel's collection: the service's start there loads the process's one logger too.
+    /// </summary>
+    [Collection("Channel8346")]
     public class ViewModelManagerTests
     {
         private static List<MainWindowEventArgs> Handle(string commandLine)
@@ -37,11 +43,36 @@ namespace Evritra.Voice.Tests.VoiceHelper
         }
 
         /// <summary>
-        /// A launch asks the activation manager, not the window (no Windows here: it fails and is
-        /// logged); an argument with neither token, or none at all, is ignored.
+        /// A launch activates the Store app with the text after the token as its arguments (no
+        /// Windows here: the activation fails); the call is read from the log it writes.
+        /// </summary>
+        [Fact]
+        public void LaunchUwpToken_ActivatesTheStoreAppWithTheTextAfterTheToken()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "voicehelper-" + Guid.NewGuid().ToString("N"));
+            string log = Path.Combine(folder, "VoiceHelper.log");
+            Logger.Instance.LoadConfig2(log, log, "INFO");
+            try
+            {
+                Assert.Empty(Handle("lvh:launchuwpms-settings:"));
+
+                using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    Assert.Contains("Native::LaunchWinRTApp_ModelId:\r\nappUserModelId=E046963F.EvritraVoice_k1h2ywk1493x8!App, arguments=ms-settings:", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                // A second load of the same repository turns the logger off again.
+                Logger.Instance.LoadConfig2(log, log, "INFO");
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// An argument with neither token, or none at all, is ignored.
         /// </summary>
         [Theory]
-        [InlineData("lvh:launchuwpms-settings:")]
         [InlineData("lvh:other")]
         [InlineData(null)]
         public void OtherArguments_RaiseNoWindowEventAndDoNotThrow(string commandLine)
