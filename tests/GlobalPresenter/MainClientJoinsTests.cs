@@ -8,6 +8,7 @@ using Evritra.Voice.Common;
 using Evritra.Voice.DataModels.UI;
 using Evritra.Voice.Message;
 using Evritra.Voice.Tests.Channel;
+using Evritra.Voice.Tests.Subtitle;
 using Evritra.Voice.VoiceSpeechService;
 using Evritra.Voice.VoiceViewModel;
 using Evritra.Voice.VoiceViewModel.ViewModel;
@@ -85,8 +86,17 @@ namespace Evritra.Voice.Tests.GlobalPresenterStart
             }
         }
 
+        /// <summary>
+        /// The subtitle view model stays subscribed to the speech client with handlers that need
+        /// WPF, so the main client's start is made in a domain of its own.
+        /// </summary>
         [Fact]
         public void SpeechCapabilitiesAfterStart_GiveTheSubtitlesTheDescriptionOfTheirLanguagePair()
+        {
+            SubtitleViewModelTests.InMainClientDomain(GiveTheSubtitlesTheirLanguagePair);
+        }
+
+        private static void GiveTheSubtitlesTheirLanguagePair()
         {
             SpeechServiceManager.Instance.Initial();
             ViewModelManager.Instance.Initial();

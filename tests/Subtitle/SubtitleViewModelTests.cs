@@ -34,10 +34,15 @@ namespace Evritra.Voice.Tests.Subtitle
         [Fact]
         public void SendSubtitleViewModel_LoadsTheMainClientsStateIntoTheWindow()
         {
+            InMainClientDomain(LoadTheMainClientsState);
+        }
+
+        internal static void InMainClientDomain(CrossAppDomainDelegate test)
+        {
             AppDomain domain = AppDomain.CreateDomain("main client", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                domain.DoCallBack(LoadTheMainClientsState);
+                domain.DoCallBack(test);
             }
             finally
             {
