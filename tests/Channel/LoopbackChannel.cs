@@ -13,7 +13,7 @@ namespace Evritra.Voice.Tests.Channel
 {
     /// <summary>
     /// Every test that uses the one ChannelServer and ChannelClient of the process runs in this
-    /// collection, one at a time. Only VoiceServiceTests takes the real port 8346; the others
+    /// collection, one at a time. The tests of the service take the real port 8346; the others
     /// start the ChannelServer on a free port first, so ServerMessageController.Initial adds its
     /// register handling to that channel.
     /// </summary>

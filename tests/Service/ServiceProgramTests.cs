@@ -5,9 +5,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Evritra.Voice.AssistantService;
+using Evritra.Voice.Common;
+using Evritra.Voice.DataModels;
 using Evritra.Voice.Message;
 using Evritra.Voice.Tests.Channel;
 using Microsoft.Win32;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Evritra.Voice.Tests.Service
@@ -43,6 +46,54 @@ namespace Evritra.Voice.Tests.Service
                 Assert.True(service.WaitForExit(30000));
                 return output;
             }
+        }
+
+        private static void WaitUntilRunning(Process service)
+        {
+            string line;
+            do
+            {
+                line = service.StandardOutput.ReadLine();
+                Assert.NotNull(line);
+            } while (!line.StartsWith("QUATAVIKService: running"));
+        }
+
+        [Fact]
+        public void Service_AnswersARegisteredClientsIntentOnItsSerial_AndClosesTheChannelOnStop()
+        {
+            string intent = JsonConvert.SerializeObject(new ClientMessage
+            {
+                Msg = "Cognition",
+                Command = "Cognition_Intent",
+                Content = new ContentData
+                {
+                    ContentType = typeof(DCCSResponseData),
+                    Content = new DCCSResponseData { Version = "2.0", Module = "TranslationAssist", Action = "LaunchTranslation", Properties = new PropertyData[0] },
+                },
+            });
+            using (Process service = Start(string.Empty))
+            {
+                service.StandardInput.AutoFlush = true;
+                WaitUntilRunning(service);
+                LoopbackChannel.WaitFor(() => LoopbackChannel.CanConnect(Port));
+                using (TcpClient client = new TcpClient("127.0.0.1", Port))
+                {
+                    NetworkStream stream = client.GetStream();
+                    LoopbackChannel.Write(stream, PackageType.Request, 1, LoopbackChannel.Register("music"));
+                    LoopbackChannel.Read(stream);
+                    LoopbackChannel.Write(stream, PackageType.Request, 5, intent);
+
+                    var (_, serial, body) = LoopbackChannel.Read(stream);
+                    Assert.Equal(5, serial);
+                    SkillIntentCallback callback = body.ToObject<SkillIntentCallback>();
+                    Assert.Equal(ProcessResult.Success, callback.Result);
+                    Assert.Equal("ActivateTranslation", callback.Action.ActionName);
+                    Assert.Equal("True", callback.Action.ActionData);
+                }
+                service.StandardInput.WriteLine("stop");
+                Assert.True(service.WaitForExit(10000));
+            }
+            Assert.False(LoopbackChannel.CanConnect(Port));
         }
 
         [Fact]
@@ -81,12 +132,7 @@ namespace Evritra.Voice.Tests.Service
                 service.StandardInput.AutoFlush = true;
                 try
                 {
-                    string line;
-                    do
-                    {
-                        line = service.StandardOutput.ReadLine();
-                        Assert.NotNull(line);
-                    } while (!line.StartsWith("QUATAVIKService: running"));
+                    WaitUntilRunning(service);
                     Thread.Sleep(1000);
                     holder.Stop();
 

@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using Evritra.Voice.AssistantService;
 using Evritra.Voice.Common;
@@ -14,66 +13,12 @@ using Xunit;
 namespace Evritra.Voice.Tests.Service
 {
     /// <summary>
-    /// The service (009) as it runs: started and stopped by the service host's controls, on the
-    /// real channel port 8346 (the only test class that takes it).
+    /// The service's controller (009) on the real channel port 8346.
     /// </summary>
     [Collection("Channel8346")]
     public class VoiceServiceTests
     {
         private const int Port = 8346;
-
-        /// <summary>
-        /// A control as the service host sends it (0 start, 1 stop) to ServiceWrapper's callback.
-        /// </summary>
-        private static void Control(uint control, string param = null)
-        {
-            Assembly service = typeof(VoiceServiceController).Assembly;
-            Type wrapper = service.GetType("Evritra.Voice.VoiceAssistantService.ServiceWrapper");
-            Activator.CreateInstance(wrapper, true);
-            wrapper.GetMethod("ServiceCtrlHandler", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { control, 0u, param });
-        }
-
-        private static string Intent(string module, string action)
-        {
-            return JsonConvert.SerializeObject(new ClientMessage
-            {
-                Msg = "Cognition",
-                Command = "Cognition_Intent",
-                Content = new ContentData
-                {
-                    ContentType = typeof(DCCSResponseData),
-                    Content = new DCCSResponseData { Version = "2.0", Module = module, Action = action, Properties = new PropertyData[0] },
-                },
-            });
-        }
-
-        [Fact]
-        public void Service_RegistersAClient_AnswersItsIntentOnItsSerial_AndClosesTheChannelOnStop()
-        {
-            Control(0, "test");
-            try
-            {
-                ChannelClient.Instance.Start("music", "127.0.0.1", Port);
-                LoopbackChannel.WaitFor(() => ChannelClient.Instance.State == ChannelState.ChannelConnected);
-
-                string answer = null;
-                ManualResetEvent done = new ManualResetEvent(false);
-                Assert.True(ChannelClient.Instance.SendMessage(Intent("TranslationAssist", "LaunchTranslation"), (r, m) => { answer = m; done.Set(); }));
-                Assert.True(done.WaitOne(10000));
-                SkillIntentCallback callback = JsonConvert.DeserializeObject<SkillIntentCallback>(answer);
-                Assert.Equal(ProcessResult.Success, callback.Result);
-                Assert.Equal("ActivateTranslation", callback.Action.ActionName);
-                Assert.Equal("True", callback.Action.ActionData);
-            }
-            finally
-            {
-                Control(1);
-            }
-
-            Assert.False(LoopbackChannel.CanConnect(Port));
-            LoopbackChannel.Stop();
-        }
 
         [Fact]
         public void Controller_ForwardsContentForTheMainClient_AndReturnsItsAnswerToTheSender()
