@@ -27,10 +27,7 @@ namespace Evritra.Voice.Tests.Service
     {
         private static SkillModuleResult Perform(string module, string action, params PropertyData[] properties)
         {
-            ServiceSkillModuleController controller = ServiceSkillModuleController.Instance;
-            controller.Initial(true);
-            var intent = new DCCSResponseData { Version = "2.0", Module = module, Action = action, Properties = properties };
-            return controller.PerformIntent(controller.GetServiceSkillModule(intent), intent);
+            return ServiceSkillModuleTests.Perform(new DCCSResponseData { Version = "2.0", Module = module, Action = action, Properties = properties });
         }
 
         /// <summary>

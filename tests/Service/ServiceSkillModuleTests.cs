@@ -33,7 +33,7 @@ namespace Evritra.Voice.Tests.Service
             return new DCCSResponseData { Version = version, Module = module, Action = action, Properties = new PropertyData[0] };
         }
 
-        private static SkillModuleResult Perform(DCCSResponseData intent)
+        internal static SkillModuleResult Perform(DCCSResponseData intent)
         {
             Assert.True(Controller.ParseMessageToIntent(JsonConvert.SerializeObject(intent), out DCCSResponseData parsed));
             return Controller.PerformIntent(Controller.GetServiceSkillModule(parsed), parsed);
