@@ -12,6 +12,8 @@ using Evritra.Voice.Message;
 using Evritra.Voice.ModulePlugin;
 using Evritra.Voice.Service.SkillModules;
 using Evritra.Voice.Tests.Channel;
+using Evritra.Voice.Tests.Common;
+using Evritra.Voice.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -116,16 +118,19 @@ namespace Evritra.Voice.Tests.Service
         [Fact]
         public void LayoutAndMusic_NameWhatWasAskedFor()
         {
-            LayoutManager.Instance.Initialize("en");
-            ClientSkillModuleController controller = ClientSkillModuleController.Instance;
-            controller.Initial();
+            using (new KeptFile(Paths.WindowLayoutsFilename))
+            {
+                LayoutManager.Instance.Initialize("en");
+                ClientSkillModuleController controller = ClientSkillModuleController.Instance;
+                controller.Initial();
 
-            var layout = new DCCSResponseData { Version = "2.0", Module = "DesktopLayout", Action = "LoadLayout", Properties = new[] { new PropertyData { Key = "LayoutName", Values = new[] { "Holiday" } } } };
-            Assert.Equal(string.Format(SpeechStrings.WindowManagement_NoLayout, "holiday"), controller.PerformIntent(controller.GetSkillModule("DesktopLayout"), layout).Response);
+                var layout = new DCCSResponseData { Version = "2.0", Module = "DesktopLayout", Action = "LoadLayout", Properties = new[] { new PropertyData { Key = "LayoutName", Values = new[] { "Holiday" } } } };
+                Assert.Equal(string.Format(SpeechStrings.WindowManagement_NoLayout, "holiday"), controller.PerformIntent(controller.GetSkillModule("DesktopLayout"), layout).Response);
 
-            // No music app takes the kugou-uwp: link here.
-            var music = new DCCSResponseData { Version = "2.0", Module = "Music", Action = "PlayMusic", Properties = new[] { new PropertyData { Key = "singerName", Values = new[] { "Jay Chou" } } } };
-            Assert.Equal(string.Format(SpeechStrings.KuGOMusic_NoPlay, "Jay Chou"), controller.PerformIntent(controller.GetSkillModule("Music"), music).Response);
+                // No music app takes the kugou-uwp: link here.
+                var music = new DCCSResponseData { Version = "2.0", Module = "Music", Action = "PlayMusic", Properties = new[] { new PropertyData { Key = "singerName", Values = new[] { "Jay Chou" } } } };
+                Assert.Equal(string.Format(SpeechStrings.KuGOMusic_NoPlay, "Jay Chou"), controller.PerformIntent(controller.GetSkillModule("Music"), music).Response);
+            }
         }
     }
 }
