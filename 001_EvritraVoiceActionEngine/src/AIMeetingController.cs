@@ -175,12 +175,12 @@ namespace Evritra.Voice.ActionEngine
                             // parsed back with Convert.ToDateTime. Both steps must use the same
                             // culture, or day and month can swap.
                             startDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0)).ToString("g");
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0)).ToString("g");
+                            endDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).ToString("g");
                         }
                         else if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
                         {
-                            startDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0)).ToString("g");
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0)).ToString("g");
+                            startDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).ToString("g");
+                            endDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).AddMinutes(30).ToString("g");
 
                         }
                     }
@@ -223,12 +223,12 @@ namespace Evritra.Voice.ActionEngine
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
                         {
                             startDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0)).ToString("g");
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0)).ToString("g");
+                            endDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).ToString("g");
                         }
                         else if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
                         {
-                            startDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0)).ToString("g");
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0)).ToString("g");
+                            startDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).ToString("g");
+                            endDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).AddMinutes(30).ToString("g");
 
                         }
                     }
@@ -246,11 +246,11 @@ namespace Evritra.Voice.ActionEngine
                         // 10:40 ends at 11:30, which makes the length between 31 and 60 minutes.
                         if (Convert.ToInt32(dtMinute) >= 0 && Convert.ToInt32(dtMinute) < 30)
                         {
-                            endDT = (new DateTime(Convert.ToInt32(dtYear), Convert.ToInt32(dtMonth), Convert.ToInt32(dtDay), Convert.ToInt32(dtHour) + 1, 0, 0)).ToString("g");
+                            endDT = (new DateTime(Convert.ToInt32(dtYear), Convert.ToInt32(dtMonth), Convert.ToInt32(dtDay), Convert.ToInt32(dtHour), 0, 0)).AddHours(1).ToString("g");
                         }
                         else if (Convert.ToInt32(dtMinute) >= 30 && Convert.ToInt32(dtMinute) <= 59)
                         {
-                            endDT = (new DateTime(Convert.ToInt32(dtYear), Convert.ToInt32(dtMonth), Convert.ToInt32(dtDay), Convert.ToInt32(dtHour) + 1, 30, 0)).ToString("g");
+                            endDT = (new DateTime(Convert.ToInt32(dtYear), Convert.ToInt32(dtMonth), Convert.ToInt32(dtDay), Convert.ToInt32(dtHour), 0, 0)).AddMinutes(90).ToString("g");
                         }
                     }
 
@@ -371,24 +371,17 @@ namespace Evritra.Voice.ActionEngine
                         }
                         else if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
                         {
-                            startDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0)).ToString("g");
+                            startDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).ToString("g");
                         }
                     }
                     followUpMeeting.Start = Convert.ToDateTime(startDT);
 
                     // The default end is one hour after the default start: 10:12 gives an end of
-                    // 11:30, and 10:45 gives 12:00. An explicit start does not move this default
-                    // end.
+                    // 11:30, and 10:45 gives 12:00. With an explicit start, the default end is
+                    // one hour after that start.
                     if (string.IsNullOrEmpty(endDT) || string.IsNullOrWhiteSpace(endDT))
                     {
-                        if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                        {
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0)).ToString("g");
-                        }
-                        else if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                        {
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 2, 0, 0)).ToString("g");
-                        }
+                        endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                     }
                     followUpMeeting.End = Convert.ToDateTime(endDT);
 
@@ -418,21 +411,14 @@ namespace Evritra.Voice.ActionEngine
                         }
                         else if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
                         {
-                            startDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0)).ToString("g");
+                            startDT = DateTime.Today.AddHours(DateTime.Now.Hour + 1).ToString("g");
                         }
                     }
                     followUpMeeting.Start = Convert.ToDateTime(startDT);
 
                     if (string.IsNullOrEmpty(endDT) || string.IsNullOrWhiteSpace(endDT))
                     {
-                        if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                        {
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0)).ToString("g");
-                        }
-                        else if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                        {
-                            endDT = (new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 2, 0, 0)).ToString("g");
-                        }
+                        endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                     }
                     followUpMeeting.End = Convert.ToDateTime(endDT);
 
