@@ -378,6 +378,12 @@ namespace Evritra.Voice.ActionEngine.Applications
                         }
                         else
                         {
+                            PPT.Presentation topPresentation = FindPresentationByName(fileName);
+                            if (topPresentation != null)
+                            {
+                                ReleaseObject(_presentation);
+                                _presentation = topPresentation;
+                            }
                             slides = _presentation.Slides;
                             SlidesCount = slides.Count;
                             int[] indices = new int[SlidesCount];
@@ -906,11 +912,9 @@ namespace Evritra.Voice.ActionEngine.Applications
                 return;
 
             PPT.SlideShowView _SlideShowView = _slideShowWindow.View;
-            int _CurrentSlideIndex = _SlideShowView.CurrentShowPosition;
-            // These COM calls sit outside the try, so a failure here goes to the caller instead of
+            // This COM call sits outside the try, so a failure here goes to the caller instead of
             // being logged.
-            PPT.Slides _Slides = _presentation.Slides;
-            PPT.Slide _Slide = _Slides[_CurrentSlideIndex];
+            PPT.Slide _Slide = _SlideShowView.Slide;
 
             PPT.Shapes _Shapes = null;
             try
@@ -949,7 +953,6 @@ namespace Evritra.Voice.ActionEngine.Applications
             {
                 ReleaseObject(_Shapes);
                 ReleaseObject(_Slide);
-                ReleaseObject(_Slides);
                 ReleaseObject(_SlideShowView);
             }
             Logger.Instance.Info(ClassName, "PlayVideo", "End.");
@@ -974,8 +977,7 @@ namespace Evritra.Voice.ActionEngine.Applications
             if (_slideShowWindow == null)
                 return;
 
-            int _CurrentSlideIndex = _slideShowWindow.View.CurrentShowPosition;
-            PPT.Slide _Slide = _presentation.Slides[_CurrentSlideIndex];
+            PPT.Slide _Slide = _slideShowWindow.View.Slide;
             try
             {
                 if (_Slide != null && _Slide.Shapes != null)
@@ -1096,6 +1098,29 @@ namespace Evritra.Voice.ActionEngine.Applications
             }
             Logger.Instance.Info(ClassName, "FindTopPPTFile", "End and fileName is {0}", fileName);
             return fileName;
+        }
+
+        /// <summary>
+        /// Returns the open presentation whose full path matches fileName, or null if none does.
+        /// </summary>
+        private PPT.Presentation FindPresentationByName(string fileName)
+        {
+            PPT.Presentations presentations = _pptApplication.Presentations;
+            try
+            {
+                for (int i = 1; i <= presentations.Count; i++)
+                {
+                    PPT.Presentation candidate = presentations[i];
+                    if (candidate.FullName == fileName)
+                        return candidate;
+                    ReleaseObject(candidate);
+                }
+            }
+            finally
+            {
+                ReleaseObject(presentations);
+            }
+            return null;
         }
 
         /// <summary>
