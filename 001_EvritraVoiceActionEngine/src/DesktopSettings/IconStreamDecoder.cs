@@ -150,7 +150,7 @@ namespace Evritra.Voice.ActionEngine.DesktopSettings
         public bool IsBatteryIcon()
         {
             // Relies on the punctuation-free decoded text produced by rot13.
-            if (this.sPath.Contains("explorerexe") && this.sUnknown.Substring(0, 3).Contains("hk") && this.sUnknown.Contains("MicrosoftWindows"))
+            if (this.sPath.Contains("explorerexe") && this.sUnknown.Substring(0, Math.Min(3, this.sUnknown.Length)).Contains("hk") && this.sUnknown.Contains("MicrosoftWindows"))
             {
                 return true;
             }
