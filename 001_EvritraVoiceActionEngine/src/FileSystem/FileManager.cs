@@ -163,10 +163,10 @@ namespace Evritra.Voice.ActionEngine.FileSystem
             var result = false;
             try
             {
-                // ShellExecute reports success with a value above 32; only a return of exactly 42
-                // is counted as success, and every other value gives false.
-                if (NativeHelper.ShellExecute(IntPtr.Zero, "open", keyword, "", "",
-                        ShowCommands.SW_SHOWNORMAL) == (IntPtr) 42)
+                // ShellExecute reports success with a value above 32; any such return is counted
+                // as success, and every other value gives false.
+                if ((long) NativeHelper.ShellExecute(IntPtr.Zero, "open", keyword, "", "",
+                        ShowCommands.SW_SHOWNORMAL) > 32)
                 {
                     result = true;
                 }
