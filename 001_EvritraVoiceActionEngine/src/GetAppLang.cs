@@ -28,11 +28,14 @@ namespace Evritra.Voice.ActionEngine
                     var keyValKind = registryKey.GetValueKind("UILanguageTag");
                     if (keyValKind == Microsoft.Win32.RegistryValueKind.DWord)
                     {
-                        // CultureInfo throws for an id or tag it does not know, and this method
-                        // does not catch that, so it reaches the caller.
+                        // CultureInfo throws for an id or tag it does not know; that is logged here
+                        // and the fallbacks below are used instead.
                         int? ssiDwordCode = keyVal as int?;
                         if (ssiDwordCode != null)
-                            ret = new CultureInfo((int)ssiDwordCode);
+                        {
+                            try { ret = new CultureInfo((int)ssiDwordCode); }
+                            catch (ArgumentException e) { Logger.Instance.Error(className, "GetOffice16Language", "Error getting language code: " + e.Message); }
+                        }
                         else
                             Logger.Instance.Error(className, "GetOffice16Language", "Error getting language code: could not convert to int");
                     }
@@ -40,7 +43,10 @@ namespace Evritra.Voice.ActionEngine
                     {
                         string ssiStringCode = keyVal as string;
                         if (ssiStringCode != null)
-                            ret = new CultureInfo(ssiStringCode);
+                        {
+                            try { ret = new CultureInfo(ssiStringCode); }
+                            catch (ArgumentException e) { Logger.Instance.Error(className, "GetOffice16Language", "Error getting language code: " + e.Message); }
+                        }
                         else
                             Logger.Instance.Error(className, "GetOffice16Language", "Error getting language code: could not convert to int");
                     }
