@@ -158,7 +158,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             // Existing lists are kept, so a repeated Update merges into the earlier catalogue
             // instead of starting from empty.
             appExecList = appExecList ?? new SortedDictionary<string, AppLaunchParams>();
-            reverseAppList = reverseAppList ?? new SortedDictionary<string, string>();
+            reverseAppList = reverseAppList ?? new SortedDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
             if (autoCatalog)
             {
@@ -332,7 +332,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
 
             // try alias mapping
             if (appAliasList.TryGetValue(validAppOrAliasName, out string nameVal) ||
-                fuzzyLookupList.TryGetValue(validAppOrAliasName, out nameVal) ||
+                (fuzzyLookupList != null && fuzzyLookupList.TryGetValue(validAppOrAliasName, out nameVal)) ||
                 FuzzySearchAppName(validAppOrAliasName, out nameVal))
             {
                 // appName is set even if the next lookup fails. When the value joins several
@@ -854,7 +854,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             }
 
             // from-URP path: Other Win32 special apps
-            var cleanName = name;
+            var cleanName = name.ToLowerInvariant();
 
             // Only shortcuts that point at an .exe are catalogued. Other targets, such as
             // .appref-ms or .url, are ignored.
@@ -1085,12 +1085,13 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
                         appAliasList = appAliasList ?? new SortedDictionary<string, string>();
                         return;
                     }
-                    // If reading or parsing fails, appAliasList keeps its previous value.
-                    appAliasList = JsonConvert.DeserializeObject<SortedDictionary<string, string>>(aliasUDEString);
+                    // If reading or parsing fails, appAliasList keeps its previous value, or is created empty if absent.
+                    appAliasList = JsonConvert.DeserializeObject<SortedDictionary<string, string>>(aliasUDEString) ?? appAliasList ?? new SortedDictionary<string, string>();
                 }
                 catch (Exception e)
                 {
                     Logger.Instance.Error(className, "LoadAliasUDE", "Error loading layouts: " + e?.Message);
+                    appAliasList = appAliasList ?? new SortedDictionary<string, string>();
                 }
             }
             else
