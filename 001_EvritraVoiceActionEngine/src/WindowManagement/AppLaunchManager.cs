@@ -106,9 +106,12 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             {
                 return null;
             }
-            // Uri accepts both plain paths and file URIs, and LocalPath gives the filesystem form.
+            // Absolute paths and file URIs go through Uri, and LocalPath gives the filesystem form.
+            // Relative or bare names are used as given.
             // Example: "C:\Apps\Foo.exe\" becomes "C:\APPS\FOO.EXE".
-            return Path.GetFullPath(new Uri(path).LocalPath)
+            Uri uri;
+            string localPath = Uri.TryCreate(path, UriKind.Absolute, out uri) ? uri.LocalPath : path;
+            return Path.GetFullPath(localPath)
                        .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
                        .ToUpperInvariant();
         }
@@ -157,14 +160,13 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
 
                 try
                 {
-                    appProcess = Process.Start(startInfo);
-
                     // The period is Infinite, so the callback fires once, 10000 ms after the
                     // start.
                     HandlerTimer = new System.Threading.Timer(new System.Threading.TimerCallback(ApplaunchTimeoutHandler),
                                                               null,
                                                               (int)APP_HANDLER_TIMEOUT,
                                                               System.Threading.Timeout.Infinite);
+                    appProcess = Process.Start(startInfo);
                     Logger.Instance.Info(ClassName, "DoAppLaunch", $"AppLaunch({DateTime.Now:0:h:mm:ss.fff}) Added handler timeout");
 
                     status = (int)Common.ErrorCode.OK;
@@ -196,11 +198,11 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             {
                 try
                 {
-                    Native.LaunchWinRTApp_ModelId(appInfo.ExecStr, appInfo.Args);
                     HandlerTimer = new System.Threading.Timer(new System.Threading.TimerCallback(ApplaunchTimeoutHandler),
                                                               null,
                                                               (int)APP_HANDLER_TIMEOUT,
                                                               System.Threading.Timeout.Infinite);
+                    Native.LaunchWinRTApp_ModelId(appInfo.ExecStr, appInfo.Args);
                     Logger.Instance.Info(ClassName, "DoAppLaunch", $"AppLaunch({DateTime.Now:0:h:mm:ss.fff}) Added handler timeout");
 
                     status = (int)Common.ErrorCode.OK;
@@ -218,12 +220,12 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
                 try
                 {
                     // use Process.Start to launch special uri, like "ms-settings:"
-                    Process.Start(appInfo.ExecStr);
                     // Same one-shot window wait as the other launch types.
                     HandlerTimer = new System.Threading.Timer(new System.Threading.TimerCallback(ApplaunchTimeoutHandler),
                                                               null,
                                                               (int)APP_HANDLER_TIMEOUT,
                                                               System.Threading.Timeout.Infinite);
+                    Process.Start(appInfo.ExecStr);
                     Logger.Instance.Info(ClassName, "DoAppLaunch", $"AppLaunch({DateTime.Now:0:h:mm:ss.fff}) Added handler timeout");
                     status = (int)Common.ErrorCode.OK;
                 }
