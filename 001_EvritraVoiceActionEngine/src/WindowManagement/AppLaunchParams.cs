@@ -63,11 +63,11 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             set
             {
                 //This is the most important field to check the app installation status
-                if (string.IsNullOrEmpty(value) && !AppType.Equals(URI))
+                if (string.IsNullOrEmpty(value) && !URI.Equals(AppType))
                 {
                     Logger.Instance.Error(ClassName, "ExecStr", "AppLaunchParam: ExecStr cannot be null unless it is URI!");
                 }
-                else if (AppType.Equals(Win32))
+                else if (Win32.Equals(AppType))
                 {
                     // %VAR% tokens are expanded before the existence check, so the stored path is
                     // absolute.
@@ -97,7 +97,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             {
                 // InitFile is kept only for Win32 files that exist. For other types the value is
                 // dropped silently.
-                if (AppType.Equals(Win32))
+                if (Win32.Equals(AppType))
                 {
                     if (string.IsNullOrEmpty(value))
                     {
@@ -131,7 +131,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             {
                 // Like InitFile, WorkingDir is stored only for Win32 and only if the directory
                 // exists.
-                if (AppType.Equals(Win32))
+                if (Win32.Equals(AppType))
                 {
                     if (string.IsNullOrEmpty(value))
                     {
