@@ -415,6 +415,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
       }
       if (idxWinScoreSizeDelta.Count == 1)
         return idxWinScoreSizeDelta.First.Value.idxWindowGroup;
+      num2 = Enumerable.Min(idxWinScoreSizeDelta, x => x.winGroupSizeDelta);
       LinkedListNode<(double winScore, int winGroupSizeDelta, int idxWindowGroup)> node2;
       for (LinkedListNode<(double winScore, int winGroupSizeDelta, int idxWindowGroup)> next = idxWinScoreSizeDelta.First; next != null; next = node2)
       {
@@ -426,11 +427,12 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
       }
       if (idxWinScoreSizeDelta.Count == 1)
         return idxWinScoreSizeDelta.First.Value.idxWindowGroup;
+      num1 = Enumerable.Max(idxWinScoreSizeDelta, x => x.winScore);
       LinkedListNode<(double winScore, int winGroupSizeDelta, int idxWindowGroup)> node3;
       for (LinkedListNode<(double winScore, int winGroupSizeDelta, int idxWindowGroup)> next = idxWinScoreSizeDelta.First; next != null; next = node3)
       {
         node3 = next.Next;
-        // Last filter compares full scores against the overall best. Among the survivors, the
+        // Last filter compares full scores against the best remaining one. Among the survivors, the
         // group earliest in windowGroups wins.
         if (next.Value.winScore < num1)
           idxWinScoreSizeDelta.Remove(next);
