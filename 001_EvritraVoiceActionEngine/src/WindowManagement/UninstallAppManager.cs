@@ -463,7 +463,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
                 return item;
 
             //If name include shortname then quit, such as Winzip and Winzip7z
-            item = list.FirstOrDefault(x => shortname.Contains(x.DisplayNamePinyin));
+            item = list.FirstOrDefault(x => !string.IsNullOrEmpty(x.DisplayNamePinyin) && shortname.Contains(x.DisplayNamePinyin));
             if (item != null)
                 return item;
 
@@ -482,7 +482,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             // Uses the same three tests as FindAppItem, but keeps every item that passes any of
             // them.
             return list.FindAll(item => shortname.Equals(item.DisplayNamePinyin, StringComparison.OrdinalIgnoreCase) 
-                ||shortname.Contains(item.DisplayNamePinyin)
+                ||(!string.IsNullOrEmpty(item.DisplayNamePinyin) && shortname.Contains(item.DisplayNamePinyin))
                 || item.DisplayNamePinyin.Contains(shortname)
                 );
         }

@@ -495,7 +495,7 @@ namespace Evritra.Voice.VoiceClientModule.Module.AppControl
             }
 
             return list.FindAll(item => shortname.Equals(item.DisplayNamePinyin, StringComparison.OrdinalIgnoreCase) ||
-                shortname.Contains(item.DisplayNamePinyin) ||
+                (item.DisplayNamePinyin != "" && shortname.Contains(item.DisplayNamePinyin)) ||
                 item.DisplayNamePinyin.Contains(shortname));
         }
     }
