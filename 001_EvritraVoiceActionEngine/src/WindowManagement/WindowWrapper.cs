@@ -70,7 +70,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
 
         /// <summary>
         /// procList lets callers pass one process snapshot when wrapping many windows. If the pid
-        /// is not in that list, Process is null, and the HasExited check below throws.
+        /// is not in that list, the process is looked up by id instead.
         /// </summary>
         public WindowWrapper(IntPtr hwnd, bool waitWinRT = false, Process[] procList = null)
         {
@@ -81,7 +81,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
                 this.ProcessID = pid;
                 this.Process = procList == null ?
                     Process.GetProcessById((int)this.ProcessID) :
-                    procList.FirstOrDefault(pr => pr.Id == this.ProcessID);
+                    procList.FirstOrDefault(pr => pr.Id == this.ProcessID) ?? Process.GetProcessById((int)this.ProcessID);
 
                 // Elevated processes cannot be fully queried, so they are assumed alive. They also
                 // skip the native name and path lookups, and IsWinRT stays false.
