@@ -95,7 +95,8 @@ namespace Evritra.Voice.Client.SkillModules.Modules
                     else
                     {
                         Logger.Instance.Warn(ClassName, nameof(ExecuteResponse), "Unable to find required Action: " + dccsData.Action);
-                        // BuildMusicCmd returns false only when the parsed type matches no branch.
+                        // BuildMusicCmd returns false when the parsed type matches no branch, or when
+                        // a Style request carries no usable word or name.
                         // This gives the same NotSupported reply as an unknown action.
                         result.Response = SpeechStrings.Unsupported;
                         result.Result = ProcessResult.NotSupported;
@@ -276,6 +277,18 @@ namespace Evritra.Voice.Client.SkillModules.Modules
                 else if(!string.IsNullOrWhiteSpace(data.listName))
                 {
                     strResult = data.listName;
+                    feedback = string.Format(SpeechStrings.KuGOMusic_Playing, strResult);
+                    command = String.Format("kugou-uwp://search/?search=song&keyword={0}&autoplay=1", HttpUtility.UrlEncode(strResult));
+                    return true;
+                }
+
+                if (string.IsNullOrWhiteSpace(strResult))
+                {
+                    strResult = string.Join("-", new[] { data.singerName, data.albumName, data.songName }.Where(s => !string.IsNullOrWhiteSpace(s)));
+                    if (string.IsNullOrWhiteSpace(strResult))
+                    {
+                        return false;
+                    }
                     feedback = string.Format(SpeechStrings.KuGOMusic_Playing, strResult);
                     command = String.Format("kugou-uwp://search/?search=song&keyword={0}&autoplay=1", HttpUtility.UrlEncode(strResult));
                     return true;
