@@ -79,16 +79,18 @@ namespace Evritra.Voice.Common
         {
             // The shell type name is the text in Explorer's Type column. It depends on the
             // registered handler and the display language, so it is read from a real file and not
-            // written into the code. The file "temp" plus the extension in the user's Documents
-            // folder is created, which overwrites any file of that name, and then deleted. Returns
+            // written into the code. A new file with a unique name starting with "temp" plus the
+            // extension in the user's Documents folder is created, and then deleted. Returns
             // an empty string if a step throws.
             Logger.Instance.Info(ClassName, "GetFileTypeName", "Begin");
             string type = "";
             try
             {
-                File.Create(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\temp" + extension).Close();
-                type = FileHelper.GetShell32Folder(Environment.GetFolderPath(Environment.SpecialFolder.Personal)).ParseName("temp" + extension).Type;
-                File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\temp" + extension);
+                string tempName = "temp" + Guid.NewGuid().ToString("N") + extension;
+                string tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), tempName);
+                new FileStream(tempPath, FileMode.CreateNew).Close();
+                type = FileHelper.GetShell32Folder(Environment.GetFolderPath(Environment.SpecialFolder.Personal)).ParseName(tempName).Type;
+                File.Delete(tempPath);
 
             }
             catch (Exception ex)
