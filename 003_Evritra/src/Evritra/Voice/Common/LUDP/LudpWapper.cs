@@ -128,8 +128,9 @@ namespace Evritra.Voice.Common.LUDP
             // The config struct is copied into unmanaged memory only for the duration of the
             // initialize2 call, then freed.
             System.IntPtr pConfig = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LUDP_CONFIG)));
-            Marshal.StructureToPtr(config, pConfig, true);
+            Marshal.StructureToPtr(config, pConfig, false);
             initialize2(System.IntPtr.Zero, pConfig);
+            Marshal.DestroyStructure(pConfig, typeof(LUDP_CONFIG));
             Marshal.FreeHGlobal(pConfig);
 
             // The opt-in is read once here. Later changes take effect only when
