@@ -1393,10 +1393,9 @@ namespace Evritra.Voice.Common.LUDP
                     }
                     else
                     {
-                        // This else branch sets false where every sibling block sets true. A
-                        // missing VoiceToText start key therefore leaves that feature not flagged
-                        // as first-time.
-                        IsVoiceToTextVoiceStartClickFT = false;
+                        // This else branch sets true, as every sibling block does. A missing
+                        // VoiceToText start key therefore flags that feature as first-time.
+                        IsVoiceToTextVoiceStartClickFT = true;
                     }
 
                     if (DateTimeOffset.TryParse(
@@ -1477,10 +1476,12 @@ namespace Evritra.Voice.Common.LUDP
                     // WriteQUATAVIKLudpConfigToLocal creates the directory, but this method does not.
                     File.Create(ludpLocalConfigFilePath).Close();
 
-                    // The subtitle flags are not set in this list, so on a fresh install
-                    // IsSubtitleDisplayFT and IsSubtitleTranslationStartClickFT stay false.
+                    // Every tracked flag is set in this list, so on a fresh install each
+                    // feature's first use is flagged.
                     IsTranslatorDisplayFT = true;
                     IsTranslatorTranslationStartClickFT = true;
+                    IsSubtitleDisplayFT = true;
+                    IsSubtitleTranslationStartClickFT = true;
                     IsVoiceToTextDisplayFT = true;
                     IsVoiceToTextVoiceStartClickFT = true;
                     IsVoiceServiceTriggerFT = true;
