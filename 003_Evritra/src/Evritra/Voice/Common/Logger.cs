@@ -482,7 +482,7 @@ namespace Evritra.Voice.Common
         private void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs args)
         {
             Exception e = (Exception)args.ExceptionObject;
-            _sInstance.Fatal("App", "UnhandledExceptionHandler", new object[] { e, "Applicaton crash!!!" });
+            _sInstance.Fatal("App", "UnhandledExceptionHandler", "{1}\r\n{0}", new object[] { e, "Applicaton crash!!!" });
 
         }
 
