@@ -460,9 +460,12 @@ namespace Evritra.Voice.Common
                 string realCommand = uninstallPath;
                 if (!uninstallPath.StartsWith("\""))
                 {
-                    int pathStart = uninstallPath.IndexOf(".exe");
-                    string executePath = uninstallPath.Substring(0, pathStart + 4);
-                    realCommand = uninstallPath.Replace(executePath, string.Format("\"{0}\"", executePath));
+                    int pathStart = uninstallPath.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+                    if (pathStart >= 0)
+                    {
+                        string executePath = uninstallPath.Substring(0, pathStart + 4);
+                        realCommand = uninstallPath.Replace(executePath, string.Format("\"{0}\"", executePath));
+                    }
                 }
 
                 if (!string.IsNullOrEmpty(param))
@@ -592,11 +595,12 @@ namespace Evritra.Voice.Common
                 string outputCommand = command + "&exit";
                 p.StandardInput.WriteLine(outputCommand);
                 p.StandardInput.AutoFlush = true;
-                // Standard output is read to the end before standard error is read.
+                // Standard error is read in the background while standard output is read to the end.
+                var errTask = p.StandardError.ReadToEndAsync();
                 string commandOutput = p.StandardOutput.ReadToEnd();
                 Logger.Instance.Info(ClassName, System.Reflection.MethodBase.GetCurrentMethod().Name, "cmd Output is: {0}", commandOutput);
 
-                string commandErrOutput = p.StandardError.ReadToEnd();
+                string commandErrOutput = errTask.Result;
                 Logger.Instance.Info(ClassName, System.Reflection.MethodBase.GetCurrentMethod().Name, "cmd ErrorOutput is: {0}", commandErrOutput);
 
                 p.WaitForExit();
