@@ -43,8 +43,8 @@ namespace Evritra.Voice.Common
             string message = string.Empty;
 
             // Matches only a single exact flag value; WinINet often reports several bits together
-            // (for example LAN + RAS installed = 2 + 16 = 18), which hits no case and returns an
-            // empty string.
+            // (for example LAN + RAS installed = 2 + 16 = 18), which falls to the default case and
+            // returns the localized network error text.
             switch (InternetStateDesc)
             {
                 case (int)NetworkDescEnum.INTERNET_CONNECTION_MODEM:
@@ -69,6 +69,9 @@ namespace Evritra.Voice.Common
                     break;
                 case (int)NetworkDescEnum.INTERNET_CONNECTION_CONFIGURED:
                     message = "Local system has a valid connection to the Internet, but it might or might not be currently connected.";
+                    break;
+                default:
+                    message = StringResources.NetWorkErrorMsg;
                     break;
 
             }
