@@ -43,6 +43,7 @@ namespace Evritra.Voice.Tests.Common
         [InlineData("DeltaValue", "-10", -10, false)]
         [InlineData("IntensityValue", "Little", 30, false)]
         [InlineData("IntensityValue", "hundredPercent", 100, true)]
+        [InlineData("IntensityValue", "max", 100, true)]
         public void ValueHelper_ExtractsAbsoluteDeltaAndIntensityValues(string key, string value, int expected, bool absolute)
         {
             Assert.True(ValueHelper.ExtractNumericalValue(Intent(key, value), out int extracted, out bool isAbsolute));

@@ -30,7 +30,7 @@ namespace Evritra.Voice.Common
             switch (validInput)
             {
                 case IntensityValues.max:
-                    value = 0;
+                    value = 100;
                     isAbsolute = true;
                     return true;
                 case IntensityValues.more:
