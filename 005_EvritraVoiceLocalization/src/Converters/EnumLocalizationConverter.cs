@@ -25,9 +25,9 @@ namespace Evritra.Voice.Localization.Converters
                 var enumType = assemblyTypes.First(t => t.FullName.Contains("Enums") && t.Name.Equals(value.GetType().Name));
                 var resManager = enumType.GetProperties(BindingFlags.Static | BindingFlags.Public).First(p => p.Name.Equals("ResourceManager")).GetValue(null) as System.Resources.ResourceManager;
                 // Culture precedence is the argument, then the matched class's static Culture,
-                // then the thread's CurrentCulture.
+                // then the thread's CurrentUICulture.
                 if (culture == null) { culture = enumType.GetProperties(BindingFlags.Static | BindingFlags.Public).First(p => p.Name.Equals("Culture")).GetValue(null) as System.Globalization.CultureInfo; }
-                if (culture == null) { culture = Thread.CurrentThread.CurrentCulture; }
+                if (culture == null) { culture = Thread.CurrentThread.CurrentUICulture; }
                 return resManager.GetString(value.ToString(), culture);
             }
             catch(Exception)
