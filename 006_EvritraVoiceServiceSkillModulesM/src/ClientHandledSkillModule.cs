@@ -105,14 +105,12 @@ namespace Evritra.Voice.Service.SkillModules.Modules
                 eventWaitHandle?.Set();
             });
 
-            // Overwritten by the callback if it fires, since processResult is shared with the
-            // lambda.
-            processResult = this.SendIntentDataToClient(dccsData, callback);
+            // Kept apart from processResult, which the callback may already have written.
+            ProcessResult sendResult = this.SendIntentDataToClient(dccsData, callback);
 
 
-            // When sending fails, the result returned is the default-constructed one, not an Error
-            // result.
-            if (processResult == ProcessResult.Processing)
+            // When sending fails, an Error result is returned.
+            if (sendResult == ProcessResult.Processing)
             {
                 // On timeout the callback may still fire later and write to the abandoned locals,
                 // which is harmless.
@@ -131,6 +129,11 @@ namespace Evritra.Voice.Service.SkillModules.Modules
                     result.Response = SpeechStrings.Processing_Timeout;
                     result.Result = ProcessResult.Error;
                 }
+            }
+            else
+            {
+                result.Response = SpeechStrings.Processing_Failed;
+                result.Result = ProcessResult.Error;
             }
 
             return result;
