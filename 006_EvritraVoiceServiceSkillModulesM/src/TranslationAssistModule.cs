@@ -25,7 +25,9 @@ namespace Evritra.Voice.Service.SkillModules.Modules
         public override List<string> ModuleIntents => new List<string>
         {
             "LaunchSubtitle",
-            "LaunchTranslation"
+            "ExitSubtitle",
+            "LaunchTranslation",
+            "ExitTranslation"
         };
 
         public override List<string> ControlIntents => null;

@@ -89,6 +89,11 @@ namespace Evritra.Voice.Tests.Service
                     Assert.Equal(ProcessResult.Success, callback.Result);
                     Assert.Equal("ActivateTranslation", callback.Action.ActionName);
                     Assert.Equal("True", callback.Action.ActionData);
+
+                    LoopbackChannel.Write(stream, PackageType.Request, 6, intent.Replace("LaunchTranslation", "ExitTranslation"));
+                    callback = LoopbackChannel.Read(stream).body.ToObject<SkillIntentCallback>();
+                    Assert.Equal(ProcessResult.Success, callback.Result);
+                    Assert.Equal("False", callback.Action.ActionData);
                 }
                 service.StandardInput.WriteLine("stop");
                 Assert.True(service.WaitForExit(10000));
