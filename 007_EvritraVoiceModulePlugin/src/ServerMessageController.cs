@@ -226,12 +226,12 @@ namespace Evritra.Voice.ModulePlugin
                 {
                     lock (_clientList)
                     {
-                        if (_clientList.ContainsKey(ctx.ClientType))
+                        if (_clientList.ContainsKey(ctx.ClientType) && _clientList[ctx.ClientType] == ctx)
                         {
                             _clientList.Remove(ctx.ClientType);
+                            ResetEventWaitHandle(ctx.ClientType);
                         }
                     }
-                    ResetEventWaitHandle(ctx.ClientType);
                     NotifyEvent?.Invoke(MessageNotify.ClientLogout, ctx.ClientType, ctx, 0);
                 }
             }

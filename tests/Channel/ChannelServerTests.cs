@@ -49,6 +49,35 @@ namespace Evritra.Voice.Tests.Channel
         }
 
         [Fact]
+        public void AClientThatRegistersAgain_StaysRegistered_WhenItsOldConnectionCloses()
+        {
+            int port = LoopbackChannel.Start();
+            ManualResetEvent oldLeft = new ManualResetEvent(false);
+            NotifyEventHanler onLogout = (notify, type, ctx, n) => { if (notify == MessageNotify.ClientLogout) oldLeft.Set(); };
+            ServerMessageController.Instance.NotifyEvent += onLogout;
+            try
+            {
+                using (TcpClient again = new TcpClient("127.0.0.1", port))
+                {
+                    using (TcpClient old = new TcpClient("127.0.0.1", port))
+                    {
+                        LoopbackChannel.Write(old.GetStream(), PackageType.Request, 1, LoopbackChannel.Register("floatingpoint"));
+                        LoopbackChannel.Read(old.GetStream());
+                        LoopbackChannel.Write(again.GetStream(), PackageType.Request, 1, LoopbackChannel.Register("floatingpoint"));
+                        LoopbackChannel.Read(again.GetStream());
+                    }
+                    Assert.True(oldLeft.WaitOne(5000));
+                    Assert.True(ServerMessageController.Instance.IsClientRegistered(ClientType.FloatingPoint));
+                }
+            }
+            finally
+            {
+                ServerMessageController.Instance.NotifyEvent -= onLogout;
+                LoopbackChannel.Stop();
+            }
+        }
+
+        [Fact]
         public void Plugin_MatchesRequestsAndAnswersBySerialNumber_BothWays()
         {
             ModulePlugin.ModulePlugin plugin = new ModulePlugin.ModulePlugin();
