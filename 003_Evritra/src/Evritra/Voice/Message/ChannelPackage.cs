@@ -14,14 +14,14 @@ namespace Evritra.Voice.Message
 
         public static byte[] PackageBuffer(byte type, UInt16 serialnum, byte[] content, int length)
         {
-            byte[] buffer = new byte[HeaderSize + content.Length];
+            byte[] buffer = new byte[HeaderSize + length];
 
             ChannelPackageHeader hdr = new()
             {
                 flag = PACK_FLAG,
                 type = type,
                 serialnum = serialnum,
-                contentLength = content.Length,
+                contentLength = length,
             };
 
             // set hdr
@@ -31,7 +31,7 @@ namespace Evritra.Voice.Message
             Marshal.FreeHGlobal(ptr);
 
             // set data
-            Buffer.BlockCopy(content, 0, buffer, HeaderSize, content.Length);
+            Buffer.BlockCopy(content, 0, buffer, HeaderSize, length);
             return buffer;
         }
 
@@ -44,7 +44,7 @@ namespace Evritra.Voice.Message
                 return null;
             }
 
-            if (buffer.Length < HeaderSize + hdr.contentLength)
+            if (hdr.contentLength < 0 || buffer.Length - HeaderSize < hdr.contentLength)
             {
                 return null;
             }
@@ -65,7 +65,7 @@ namespace Evritra.Voice.Message
                 return null;
             }
 
-            if (buffer.Length < HeaderSize + hdr.contentLength)
+            if (hdr.contentLength < 0 || buffer.Length - HeaderSize < hdr.contentLength)
             {
                 return null;
             }
