@@ -341,6 +341,10 @@ namespace VoiceAssistantSubtitle.Views
                     else
                     {
                         visualElement = this.GetVisualElement(childeElement, elementName);
+                        if (visualElement != null)
+                        {
+                            break;
+                        }
                     }
                 }
             }
