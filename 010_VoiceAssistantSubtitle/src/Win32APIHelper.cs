@@ -137,12 +137,13 @@ namespace VoiceAssistantSubtitle
                 {
                     return System.Windows.Media.Color.FromRgb(0, 0, 0);
                 }
-                // Characters 1-2, 3-4 and 5-6 are read as R, G and B. Character 0 is skipped as
-                // the '#'.
+                // Characters 1-2, 3-4 and 5-6 are read as R, G and B, or 3-4, 5-6 and 7-8 when a
+                // leading alpha pair is present. Character 0 is skipped as the '#'.
+                int offset = strHxColor.Length > 7 ? 2 : 0;
                 return System.Windows.Media.Color.FromRgb(
-                    System.Byte.Parse(strHxColor.Substring(1, 2), System.Globalization.NumberStyles.AllowHexSpecifier),
-                    System.Byte.Parse(strHxColor.Substring(3, 2), System.Globalization.NumberStyles.AllowHexSpecifier),
-                    System.Byte.Parse(strHxColor.Substring(5, 2), System.Globalization.NumberStyles.AllowHexSpecifier)
+                    System.Byte.Parse(strHxColor.Substring(1 + offset, 2), System.Globalization.NumberStyles.AllowHexSpecifier),
+                    System.Byte.Parse(strHxColor.Substring(3 + offset, 2), System.Globalization.NumberStyles.AllowHexSpecifier),
+                    System.Byte.Parse(strHxColor.Substring(5 + offset, 2), System.Globalization.NumberStyles.AllowHexSpecifier)
                     );
             }
             catch (Exception)
