@@ -1200,7 +1200,7 @@ namespace Evritra.Voice.VoiceClientModule.Module.AppControl
 
                                 // Apps whose display name could not be resolved are left out of
                                 // the table.
-                                if (appName != null)
+                                if (appName != null && !_allLocalApps.Any(v => subKeyValue.Equals(v.FullName, StringComparison.OrdinalIgnoreCase)))
                                 {
                                     _allLocalApps.Add(new LocalAppItem(AppType.UniversalApp)
                                     {
