@@ -468,7 +468,7 @@ namespace Evritra.Voice.VoiceClientModule.Module.AppControl
 
             // An item with a null DisplayNamePinyin throws here. GetUninstallAppItem catches the
             // exception and returns null.
-            matchedAppItem = list.FirstOrDefault(item => shortname.Contains(item.DisplayNamePinyin));
+            matchedAppItem = list.FirstOrDefault(item => item.DisplayNamePinyin != "" && shortname.Contains(item.DisplayNamePinyin));
             if (matchedAppItem != null)
             {
                 return matchedAppItem;
