@@ -237,17 +237,18 @@ namespace Evritra.Voice.VoiceClientModule
                 if (!Message.ChannelClient.Instance.SendMessage(msg, callback))
                 {
                     Logger.Instance.Error(ClassName, "SendMessageToService", "ChannelClient sendMessage Failed ");
+                    return false;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Instance.Error(ClassName, "SendMessageToService", "Failed for {0}", ex.Message);
+                return false;
             }
 
             Logger.Instance.Info(ClassName, "SendMessageToService", "End");
 
-            // This returns true whenever the message is not null, even if serialization or sending
-            // failed.
+            // Reaching here means the message was serialized and handed to the channel.
             return true;
         }
     }
