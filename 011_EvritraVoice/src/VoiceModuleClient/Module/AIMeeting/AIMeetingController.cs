@@ -125,15 +125,15 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
                         {
                             startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).ToString("g");
-                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0).ToString("g");
+                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(1).ToString("g");
 
                         }
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
                             {
-                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0).ToString("g");
-                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0).ToString("g");
+                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(1).ToString("g");
+                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).AddHours(1).ToString("g");
                             }
                         }
                     }
@@ -173,14 +173,14 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
                         {
                             startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).ToString("g");
-                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0).ToString("g");
+                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(1).ToString("g");
                         }
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
                             {
-                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0).ToString("g");
-                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0).ToString("g");
+                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(1).ToString("g");
+                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).AddHours(1).ToString("g");
                             }
                         }
                     }
@@ -199,11 +199,11 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                         // minutes.
                         if (Convert.ToInt32(temp_minute) >= 0 && Convert.ToInt32(temp_minute) < 30)
                         {
-                            endDT = new DateTime(Convert.ToInt32(temp_year), Convert.ToInt32(temp_mouth), Convert.ToInt32(temp_day), Convert.ToInt32(temp_hour) + 1, 0, 0).ToString("g");
+                            endDT = new DateTime(Convert.ToInt32(temp_year), Convert.ToInt32(temp_mouth), Convert.ToInt32(temp_day), Convert.ToInt32(temp_hour), 0, 0).AddHours(1).ToString("g");
                         }
                         else if (Convert.ToInt32(temp_minute) >= 30 && Convert.ToInt32(temp_minute) <= 59)
                         {
-                            endDT = new DateTime(Convert.ToInt32(temp_year), Convert.ToInt32(temp_mouth), Convert.ToInt32(temp_day), Convert.ToInt32(temp_hour) + 1, 30, 0).ToString("g");
+                            endDT = new DateTime(Convert.ToInt32(temp_year), Convert.ToInt32(temp_mouth), Convert.ToInt32(temp_day), Convert.ToInt32(temp_hour), 30, 0).AddHours(1).ToString("g");
                         }
                     }
                     oAppt.Subject = _CurrentMeetingSubject = strSubject;//会议主题
@@ -303,18 +303,18 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0).ToString("g");
+                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(1).ToString("g");
                         }
                     }
                     oAppt.Start = Convert.ToDateTime(startDT);//会议开始时间
                     if (String.IsNullOrEmpty(endDT))
                     {
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0).ToString("g");
+                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).AddHours(1).ToString("g");
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 2, 0, 0).ToString("g");
+                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(2).ToString("g");
                         }
                     }
                     oAppt.End = Convert.ToDateTime(endDT);//会议结束时间
@@ -340,18 +340,18 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 0, 0).ToString("g");
+                                startDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(1).ToString("g");
                         }
                     }
                     oAppt.Start = Convert.ToDateTime(startDT);//会议开始时间
                     if (String.IsNullOrEmpty(endDT))
                     {
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 1, 30, 0).ToString("g");
+                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).AddHours(1).ToString("g");
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour + 2, 0, 0).ToString("g");
+                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(2).ToString("g");
                         }
                     }
                     oAppt.End = Convert.ToDateTime(endDT);//会议结束时间
