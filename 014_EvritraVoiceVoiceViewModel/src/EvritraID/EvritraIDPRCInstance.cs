@@ -287,7 +287,7 @@ namespace Evritra.Voice.VoiceViewModel.EvritraID
                     }
                 }
                 LogInSuccessEvent?.Invoke(st, errorCode);
-                Common.LUDP.QUATAVIKLudp.Instance.IsLoginIn = errorCode == 0;
+                Common.LUDP.QUATAVIKLudp.Instance.IsLoginIn = errorCode == 1;
                 Logger.Instance.Info("EvritraIDPRCInstance", "LoginCallbackHandler", "End.");
             });
             task.Start();
@@ -470,9 +470,9 @@ namespace Evritra.Voice.VoiceViewModel.EvritraID
 
         public void RefreshToken()
         {
-            // The token returned here is not stored. The service receives EvritraID as it
+            // The token returned here is stored. The service receives EvritraID as it
             // currently stands, tagged "EvritraID_Login".
-            GetSTByGroup();
+            EvritraID.Token = GetSTByGroup();
             ViewModelManager.Instance.SendMessageToService_EvritraIDInfo(EvritraID, "EvritraID_Login");
         }
 
