@@ -145,10 +145,10 @@ namespace Evritra.Voice.ActionEngine
             try
             {
                 // When not signed in, the client reference is dropped and a fresh attach is tried.
-                // Handlers on the old object are not removed.
+                // Handlers on the old object are removed first.
                 if (IsLyncAvaliable() == false)
                 {
-                    _client = null;
+                    DetachLync();
                     if (!AttachLync())
                     {
                         Logger.Instance.Error(ClassName, $"GetLyncStatus()", "Skype.exe is not run.");
@@ -282,7 +282,7 @@ namespace Evritra.Voice.ActionEngine
             {
                 if (IsLyncAvaliable() == false)
                 {
-                    _client = null;
+                    DetachLync();
                     AttachLync();
                 }
 
