@@ -499,9 +499,18 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.LyncMeeting
                     p.StartInfo.FileName = path;
                     if (p.Start())
                     {
-                        // Called right after Start, before the client window may exist, so the
-                        // window lookup can fail. The exception is caught by the monitor tick.
-                        SetSkypeForMinimize();
+                        // Waits until the client is idle so its window can be found. A failed
+                        // lookup is logged here so the monitor tick still checks meetings.
+                        try
+                        {
+                            p.WaitForInputIdle();
+                            SetSkypeForMinimize();
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Instance.Error(ClassName, "ProcessLyncExitis()",
+                                "SetSkypeForMinimize failed and exception is {0}.", ex.Message);
+                        }
                     }
 
                 }
