@@ -325,12 +325,14 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Subtitle
                                 Logger.Instance.Info(ClassName, "Speech_SpeechSubtitleEvent", "Begin and e.type is {0}", e.Type);
                                 EngineStateForUser = SpeechEngineStateEnum.Ready;
 
-                                if (this.TranslateItems != null && this.TranslateItems.Count > 0)
+                                if (this.CurrentTranslateItem != null && !string.IsNullOrEmpty(this.CurrentTranslateItem.SentenceId))
                                 {
-                                    // Only the last list entry is written here, not
-                                    // CurrentTranslateItem, so an unfinished sentence still in the
-                                    // current slot is not written by this path.
-                                    ViewModelFilesHelper.Instance.WriteTranslateItemToFile(this._savePath, this.TranslateItems[this.TranslateItems.Count - 1]);
+                                    // List entries were written when they were added, so only the
+                                    // sentence still in the current slot is committed and written
+                                    // here.
+                                    this.TranslateItems.Add(this.CurrentTranslateItem);
+                                    ViewModelFilesHelper.Instance.WriteTranslateItemToFile(this._savePath, this.CurrentTranslateItem);
+                                    this.CurrentTranslateItem = new TranslateItem();
                                 }
 
                                 // An error code or an error message alone is enough to forward an
@@ -379,7 +381,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Subtitle
             Logger.Instance.Info(ClassName, "ProcessTranslateData", "data is {0}", e.Data);
             // Partial results that arrive while the engine is in any state other than Started are
             // dropped, including results that arrive while it is Begining or Stopping. Because of
-            // this, the STOPED handler's write of the last list entry runs after any late results
+            // this, the STOPED handler's write of the in-progress sentence runs after any late results
             // have already been ignored.
             if (EngineStateForUser != SpeechEngineStateEnum.Started)
             {
@@ -462,6 +464,10 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Subtitle
                 // row.
                 int index = this.TranslateItems.IndexOf(existItem);
                 this.TranslateItems[index] = item;
+                if (item.IsCompleted)
+                {
+                    ViewModelFilesHelper.Instance.WriteTranslateItemToFile(this.SavePath, item);
+                }
             }
         }
 
