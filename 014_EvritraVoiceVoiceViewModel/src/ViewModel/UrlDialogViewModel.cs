@@ -86,8 +86,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                     ShowUrl = true;
                     if (!String.IsNullOrEmpty(showUrl) && showUrl.Equals("false", StringComparison.OrdinalIgnoreCase))
                         ShowUrl = false;
-                    // UrlAutoRun is never reset to false, so once one message has turned it on,
-                    // later messages open their URL as well.
+                    // UrlAutoRun is set anew for each message and is on only when "autorun" is "true".
+                    UrlAutoRun = false;
                     if (!String.IsNullOrEmpty(autoRun) && autoRun.Equals("true", StringComparison.OrdinalIgnoreCase))
                         UrlAutoRun = true;
 
