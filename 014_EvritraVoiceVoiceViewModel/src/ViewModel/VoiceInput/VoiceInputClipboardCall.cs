@@ -76,7 +76,28 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.VoiceInput
             try
             {
                 //do clipboard recovery when restore chinese sush as "初始化"
-                ClipboardData = System.Windows.Clipboard.GetDataObject();
+                System.Windows.IDataObject source = System.Windows.Clipboard.GetDataObject();
+                System.Windows.DataObject copy = null;
+                if (source != null)
+                {
+                    copy = new System.Windows.DataObject();
+                    foreach (string format in source.GetFormats(false))
+                    {
+                        try
+                        {
+                            object data = source.GetData(format, false);
+                            if (data != null)
+                            {
+                                copy.SetData(format, data, false);
+                            }
+                        }
+                        catch (Exception formatEx)
+                        {
+                            Logger.Instance.Error("VoiceInputClipboardCall", "Init", "Format {0} Exception:{1}", format, formatEx.Message);
+                        }
+                    }
+                }
+                ClipboardData = copy;
             }
             catch (Exception ex)
             {
