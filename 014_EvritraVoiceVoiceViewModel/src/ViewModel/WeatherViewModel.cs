@@ -343,6 +343,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
         switch (DateStr)
         {
             case "周一":
+            case "本周一":
             case "星期一":
                 // Sunday is day 0 in DayOfWeek, so weekday arithmetic treats it as the end of the
                 // week; e.g. on Sunday "周一" gives -1, the next day.
@@ -352,6 +353,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 addDay = (int)now.DayOfWeek - (int)DayOfWeek.Monday;
                 break;
             case "周二":
+            case "本周二":
             case "星期二":
                 if (now.DayOfWeek == DayOfWeek.Sunday)
                     addDay = -1 * 2;
@@ -359,6 +361,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 addDay = (int)now.DayOfWeek - (int)DayOfWeek.Tuesday;
                 break;
             case "周三":
+            case "本周三":
             case "星期三":
                 if (now.DayOfWeek == DayOfWeek.Sunday)
                     addDay = -1 * 3;
@@ -366,6 +369,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 addDay = (int)now.DayOfWeek - (int)DayOfWeek.Wednesday;
                 break;
             case "周四":
+            case "本周四":
             case "星期四":
                 if (now.DayOfWeek == DayOfWeek.Sunday)
                     addDay = -1 * 4;
@@ -373,6 +377,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 addDay = (int)now.DayOfWeek - (int)DayOfWeek.Thursday;
                 break;
             case "周五":
+            case "本周五":
             case "星期五":
                 if (now.DayOfWeek == DayOfWeek.Sunday)
                     addDay = -1 * 5;
@@ -380,6 +385,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 addDay = (int)now.DayOfWeek - (int)DayOfWeek.Friday;
                 break;
             case "周六":
+            case "本周六":
             case "星期六":
                 if (now.DayOfWeek == DayOfWeek.Sunday)
                     addDay = -6;
@@ -387,6 +393,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 addDay = (int)now.DayOfWeek - (int)DayOfWeek.Saturday;
                 break;
             case "周日":
+            case "本周日":
             case "星期日":
                 // On Sunday this gives -7, reset to 0 so "周日" means today; otherwise e.g.
                 // Wednesday gives 3 - 7 = -4, four days ahead.
@@ -436,6 +443,10 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 else
                     addDay = (int)now.DayOfWeek - (int)DayOfWeek.Sunday - 7 - 7;
                 break;
+            case "明天":
+                return DateTime.Now.AddDays(1).ToString("MM月dd日  dddd", CultureInfoManager.CurrentUICulture);
+            case "后天":
+                return DateTime.Now.AddDays(2).ToString("MM月dd日  dddd", CultureInfoManager.CurrentUICulture);
             case "昨天":
                 return DateTime.Now.AddDays(-1).ToString("MM月dd日  dddd", CultureInfoManager.CurrentUICulture);
             case "前天":
