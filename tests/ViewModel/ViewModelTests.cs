@@ -51,7 +51,7 @@ namespace Evritra.Voice.Tests.ViewModel
             yield return new object[] { ServiceType.TP_WIKI,
                 "{\"title\":\"Evritra\",\"webEntry\":\"https://wiki.example/Evritra\",\"content\":\"{\\\"summary\\\":\\\"A Maker\\\",\\\"firstimg\\\":\\\"https://img.example/1.png\\\"}\"}",
                 (Func<VoiceViewModelBase, string>)(vm => { var w = (WikiViewModel)vm; return w.WikiTitle + "|" + w.WikiAddressUri + "|" + w.WikiContent + "|" + w.WikiBriefImageSource; }),
-                "evritra|https://wiki.example/evritra|a maker|https://img.example/1.png" };
+                "evritra|https://wiki.example/Evritra|a maker|https://img.example/1.png" };
             yield return new object[] { ServiceType.Dialogue, "{\"type\":\"ASR\",\"text\":\"打开蓝牙\"}",
                 (Func<VoiceViewModelBase, string>)(vm => ((DialogViewModel)vm).DialogType + "|" + vm.RecognizeString), "Recognize|打开蓝牙" };
             yield return new object[] { ServiceType.Dialogue, "{\"type\":\"common\",\"text\":\"，好的，\"}",

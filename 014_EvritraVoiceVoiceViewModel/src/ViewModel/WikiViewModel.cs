@@ -53,7 +53,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                 }
                 else
                 {
-                    // Title, link, summary and image URL are all lower-cased before display.
+                    // Title and summary are lower-cased before display.
                     string title = root["title"] == null ? "" : root["title"].ToString().ToLower();
                     if (string.IsNullOrEmpty(title))
                     {
@@ -63,7 +63,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                     {
                         WikiTitle = title;
                     }
-                    string webUrl= root["webEntry"] == null ? "" : root["webEntry"].ToString().ToLower();
+                    string webUrl= root["webEntry"] == null ? "" : root["webEntry"].ToString();
                     if (string.IsNullOrEmpty(webUrl))
                     {
                         result = false;
@@ -93,7 +93,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel
                             {
                                 WikiContent = briefStr;
                             }
-                            string imgUrl = contentList["firstimg"] == null ? "" : contentList["firstimg"].ToString().ToLower();
+                            string imgUrl = contentList["firstimg"] == null ? "" : contentList["firstimg"].ToString();
                             // An empty image is not treated as a failure, and the previous image
                             // source is kept.
                             if (!string.IsNullOrEmpty(imgUrl))
