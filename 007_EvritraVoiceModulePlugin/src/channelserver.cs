@@ -342,7 +342,7 @@ namespace Evritra.Voice.ModulePlugin
                         break;
                     }
 
-                    if (context.ReadCache.Count < (HEADER_SIZE + hdr.contentLength))
+                    if (context.ReadCache.Count - HEADER_SIZE < hdr.contentLength)
                     {
                         break;
                     }

@@ -281,7 +281,7 @@ namespace Evritra.Voice.Message
                         break;
                     }
 
-                    if (readCache.Count < HEADER_SIZE + hdr.contentLength)
+                    if (readCache.Count - HEADER_SIZE < hdr.contentLength)
                     {
                         break;
                     }
