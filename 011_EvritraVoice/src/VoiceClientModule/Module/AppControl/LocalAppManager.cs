@@ -191,7 +191,7 @@ namespace Evritra.Voice.VoiceClientModule.Module.AppControl
                 // ShellExecute lets the shell resolve the keyword through App Paths and file
                 // associations, so a bare name like "winword" can work without a full path.
                 IntPtr ip = NativeHelper.ShellExecute(IntPtr.Zero, "open", keyword, "", "", ShowCommands.SW_SHOWNORMAL);
-                if (ip == (IntPtr)42)
+                if ((long) ip > 32)
                 {
                     result = true;
                 }
@@ -236,7 +236,7 @@ namespace Evritra.Voice.VoiceClientModule.Module.AppControl
                         break;
                 }
                 IntPtr ip = NativeHelper.ShellExecute(IntPtr.Zero, "open", fullname, "", "", ShowCommands.SW_SHOWNORMAL);
-                if (ip == (IntPtr)42)
+                if ((long) ip > 32)
                 {
                     result = true;
                 }
