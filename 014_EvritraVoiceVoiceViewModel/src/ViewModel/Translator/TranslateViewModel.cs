@@ -720,9 +720,13 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Translator
                         {
                             var index = TranslateItems.IndexOf(sameTranslateItem);
                             // The row is replaced rather than edited, so the ObservableCollection
-                            // raises a Replace change and the bound view refreshes that row. This
-                            // row is not written to the file again.
+                            // raises a Replace change and the bound view refreshes that row. Its
+                            // final version is written to the file as well.
                             TranslateItems[index] = newTranslateItem;
+                            if (newTranslateItem.IsCompleted)
+                            {
+                                ViewModelFilesHelper.Instance.WriteTranslateItemToFile(SaveTranslateFilePath, newTranslateItem);
+                            }
                         }
                     }
                 }
