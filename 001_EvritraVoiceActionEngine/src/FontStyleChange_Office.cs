@@ -1,10 +1,8 @@
 using Evritra.Voice.ActionEngine.UIAutomation;
 using Evritra.Voice.ActionEngine.WindowManagement;
 using Evritra.Voice.Common;
-using Evritra.Voice.Common.Utilities;
 using Evritra.Voice.Localization.Skills;
 using Evritra.Voice.Localization.UIAutomation;
-using Evritra.Voice.Util.AppLanguageFinder;
 using Evritra.Voice.Util.Extensions;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using Windows.Devices.Enumeration;
 
 using Evritra.Voice.Common;
 using Windows.Media;
-using Windows.Media.Devices;
 
 namespace Evritra.Voice.ActionEngine.DesktopSettings
 {

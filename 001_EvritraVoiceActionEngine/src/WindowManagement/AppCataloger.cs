@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Windows.ApplicationModel.Core;
 using Windows.Management.Deployment;
-using Windows.UI;
 
 namespace Evritra.Voice.ActionEngine.WindowManagement
 {

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Evritra.Voice.Common;
 using Evritra.Voice.DataModels;
-using SPIDemo.Utility;
 
 namespace Evritra.Voice.ActionEngine.WindowManagement
 {

@@ -1,5 +1,4 @@
 using Evritra.Voice.Common;
-using Evritra.Voice.Common.Utilities;
 using System;
 using System.Windows;
 
