@@ -109,8 +109,7 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
             // Absolute paths and file URIs go through Uri, and LocalPath gives the filesystem form.
             // Relative or bare names are used as given.
             // Example: "C:\Apps\Foo.exe\" becomes "C:\APPS\FOO.EXE".
-            Uri uri;
-            string localPath = Uri.TryCreate(path, UriKind.Absolute, out uri) ? uri.LocalPath : path;
+            string localPath = Uri.TryCreate(path, UriKind.Absolute, out Uri uri) ? uri.LocalPath : path;
             return Path.GetFullPath(localPath)
                        .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
                        .ToUpperInvariant();
