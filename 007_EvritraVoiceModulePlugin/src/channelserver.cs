@@ -335,7 +335,7 @@ namespace Evritra.Voice.ModulePlugin
                         break;
                     }
 
-                    if (hdr.contentLength <= 0)
+                    if (hdr.contentLength <= 0 || hdr.contentLength > ChannelPackage.MAX_CONTENT_LENGTH)
                     {
                         Logger.Instance.Error("ChannelServer", "TcpReadCallback", "can't found header in cache");
                         context.ReadCache.Clear();

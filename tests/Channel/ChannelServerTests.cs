@@ -78,6 +78,30 @@ namespace Evritra.Voice.Tests.Channel
         }
 
         [Fact]
+        public void AHeaderClaimingMoreThanThePackageLimit_IsDropped_AndTheNextPackageIsAnswered()
+        {
+            int port = LoopbackChannel.Start();
+            try
+            {
+                using (TcpClient client = new TcpClient("127.0.0.1", port))
+                {
+                    NetworkStream stream = client.GetStream();
+                    byte[] huge = ChannelPackage.PackageBuffer((byte)PackageType.Request, 1, new byte[16], 16);
+                    System.BitConverter.GetBytes(ChannelPackage.MAX_CONTENT_LENGTH + 1).CopyTo(huge, 4);
+                    stream.Write(huge, 0, huge.Length);
+                    Thread.Sleep(500);
+
+                    LoopbackChannel.Write(stream, PackageType.Request, 2, LoopbackChannel.Register("floatingpoint"));
+                    Assert.Equal(2, LoopbackChannel.Read(stream).serial);
+                }
+            }
+            finally
+            {
+                LoopbackChannel.Stop();
+            }
+        }
+
+        [Fact]
         public void Plugin_MatchesRequestsAndAnswersBySerialNumber_BothWays()
         {
             ModulePlugin.ModulePlugin plugin = new ModulePlugin.ModulePlugin();

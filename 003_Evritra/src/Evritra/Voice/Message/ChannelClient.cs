@@ -274,7 +274,7 @@ namespace Evritra.Voice.Message
                 {
                     byte[] hdrBuf = readCache.GetRange(0, HEADER_SIZE).ToArray();
                     ChannelPackageHeader hdr = ChannelPackage.GetHeader(hdrBuf);
-                    if (hdr.flag != ChannelPackage.PACK_FLAG || hdr.contentLength <= 0)
+                    if (hdr.flag != ChannelPackage.PACK_FLAG || hdr.contentLength <= 0 || hdr.contentLength > ChannelPackage.MAX_CONTENT_LENGTH)
                     {
                         Logger.Instance.Error(ClassName, "ReadProc", "header check failed");
                         readCache.Clear();

@@ -12,6 +12,11 @@ namespace Evritra.Voice.Message
 
         public const byte PACK_FLAG = 0x37;
 
+        /// <summary>
+        /// The largest content a package may carry; a header that claims more is dropped with the cache.
+        /// </summary>
+        public const int MAX_CONTENT_LENGTH = 4 * 1024 * 1024;
+
         public static byte[] PackageBuffer(byte type, UInt16 serialnum, byte[] content, int length)
         {
             byte[] buffer = new byte[HeaderSize + length];
