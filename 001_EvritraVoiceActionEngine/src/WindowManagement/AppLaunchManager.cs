@@ -176,9 +176,9 @@ namespace Evritra.Voice.ActionEngine.WindowManagement
                                    ? "fname=" + appInfo.ExecStr
                                    : "fname=" + appInfo.InitFile + ", desiredFname=" + appInfo.ExecStr;
                     Logger.Instance.Warn(ClassName, "DoAppLaunch", "Exception launching Win32 process with " + pathMsg + ": " + ex.Message);
-                    // Only this exact message removes the app from the catalog. Both branches
-                    // still report ERR_GENERAL.
-                    if (ex.Message.Equals("The requested operation requires elevation"))
+                    // Only ERROR_ELEVATION_REQUIRED (740) removes the app from the catalog; the
+                    // system's message is localized. Both branches still report ERR_GENERAL.
+                    if ((ex as System.ComponentModel.Win32Exception)?.NativeErrorCode == 740)
                     {
                         status = (int)Common.ErrorCode.ERR_GENERAL;
                         AppCataloger.Instance.RemoveCatalogEntry(appName);
