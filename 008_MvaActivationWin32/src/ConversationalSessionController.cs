@@ -59,6 +59,12 @@ namespace MvaActivation.Win32
                 return SessionCapbility.Unavilable;
             }
 
+            // A session in use by audio capture is kept, with the capability found for it.
+            if (_sessionStatus == SessionStatus.Capturing)
+            {
+                return _sessionCapability;
+            }
+
             // Reset first, so an exception thrown before a session is obtained still reports
             // Unavilable.
             _sessionCapability = SessionCapbility.Unavilable;
