@@ -29,6 +29,10 @@ namespace Evritra.Voice.ActionEngine
         private static object _sLock = new object();
         private Application _oApp;
         private NameSpace _mapiNamespace;
+        /// <summary>
+        /// The prompt of the last meeting handler, given as the response of the request.
+        /// </summary>
+        private string _prompt;
         private static CultureInfo _currentCulture;
         private static ResourceManager AutomationResource;
         private static string _CurrentMeetingSubject = null;
@@ -450,15 +454,15 @@ namespace Evritra.Voice.ActionEngine
         {
         }
         /// <summary>
-        /// Returns true only when a reminder was created. A successful "CreateMeeting" still
-        /// returns false. The log entries are written under the follow-up handler's name.
+        /// Returns true when the reminder or meeting was created. The log entries are written
+        /// under the follow-up handler's name.
         /// </summary>
         private bool OnCreateMeeting(string action, string subject, string datetime)
         {
             if (!Instance.IsAvaliable)//why outlook doens't opened?
             {//~ can't create meeting in outlook: Couldn't set up the meeting. Please try again in a moment...
                 Logger.Instance.Error(ClassName, nameof(OnCreateFollowUpMeeting), "Failed");
-                var prompt = SpeechStrings.AIMeeting_CreateAppointment_Failed;
+                _prompt = SpeechStrings.AIMeeting_CreateAppointment_Failed;
                 return false;
             }
 
@@ -467,12 +471,13 @@ namespace Evritra.Voice.ActionEngine
             // CreateAppointmentRemind needs is available.
             bProcessResult = Instance.CreateAppointmentRemind(action, subject, datetime);
 
-            if (bProcessResult && action.Equals("CreateReminder", StringComparison.OrdinalIgnoreCase))
+            if (bProcessResult)
             {//~ got it. i will pass Reminder to your outlook and tell you when the meeting is coming
                 Logger.Instance.Info(ClassName, nameof(OnCreateFollowUpMeeting), "Successed.");
-                var prompt = SpeechStrings.AIMeeting_CreateAppointment;
+                _prompt = action.Equals("CreateReminder", StringComparison.OrdinalIgnoreCase) ? SpeechStrings.AIMeeting_CreateAppointment : SpeechStrings.AIMeeting_CreateMeeting;
                 return true;
             }
+            _prompt = SpeechStrings.AIMeeting_CreateAppointment_Failed;
             return false;
         }
 
@@ -486,7 +491,7 @@ namespace Evritra.Voice.ActionEngine
             if (!Instance.IsAvaliable)//why outlook doens't opened?
             {//~ can't create meeting in outlook: Couldn't set up the meeting. Please try again in a moment...
                 Logger.Instance.Error(ClassName, nameof(OnCreateFollowUpMeeting), "Failed");
-                var prompt = SpeechStrings.AIMeeting_Followup_Failed;
+                _prompt = SpeechStrings.AIMeeting_Followup_Failed;
                 return false;
             }
             AIMeetingMessageInfo _info = new AIMeetingMessageInfo
@@ -511,23 +516,23 @@ namespace Evritra.Voice.ActionEngine
                 bool bProcessResult = Instance.CreateFollowUpMeetingRemind(Attendees, Organizer, subject, datetime, null);
                 if (bProcessResult)
                 {//~ i am setting up follow up meeting in outlook for you
-                    var prompt = SpeechStrings.AIMeeting_Followup;
+                    _prompt = SpeechStrings.AIMeeting_Followup;
                     return true;
                 }
                 else
                 {
-                    var prompt = SpeechStrings.AIMeeting_Followup_Failed;
+                    _prompt = SpeechStrings.AIMeeting_Followup_Failed;
                     return false;
                 }
             }
             else if (_info.ReturnVal == AIMeetingReVal.NoOnlineMeeting)
             {
-                var prompt = SpeechStrings.AIMeeting_NoOnlineMeeting;////~ There is currently no online meeting.
+                _prompt = SpeechStrings.AIMeeting_NoOnlineMeeting;////~ There is currently no online meeting.
                 return false;
             }
             else//other reason
             {
-                var prompt = SpeechStrings.AIMeeting_Followup_Failed;
+                _prompt = SpeechStrings.AIMeeting_Followup_Failed;
                 return false;
             }
         }
@@ -554,22 +559,22 @@ namespace Evritra.Voice.ActionEngine
                     // request can reuse them.
                     Attendees = _info.GetAttendees;
                     Organizer = _info.GetOrganizer;
-                    var prompt = SpeechStrings.AIMeeting_Join;
+                    _prompt = SpeechStrings.AIMeeting_Join;
                     return true;
                 }
                 else if (_info.ReturnVal == AIMeetingReVal.PossibleSeveralMeetingAndNoMatchOne)
                 {
-                    var prompt = SpeechStrings.AIMeeting_IncorrectMeeting;
+                    _prompt = SpeechStrings.AIMeeting_IncorrectMeeting;
                     return false;
                 }
                 else if (_info.ReturnVal == AIMeetingReVal.NoOnlineMeeting)
                 {
-                    var prompt = SpeechStrings.AIMeeting_NoOnlineMeeting;
+                    _prompt = SpeechStrings.AIMeeting_NoOnlineMeeting;
                     return false;
                 }
                 else//other reason
                 {
-                    var prompt = SpeechStrings.AIMeeting_Join_Failed;
+                    _prompt = SpeechStrings.AIMeeting_Join_Failed;
                     return false;
                 }
             }
@@ -598,17 +603,17 @@ namespace Evritra.Voice.ActionEngine
 
                 if (_info.ReturnVal == AIMeetingReVal.SucceedJoinMeeting)
                 {
-                    var prompt = SpeechStrings.AIMeeting_Reject;
+                    _prompt = SpeechStrings.AIMeeting_Reject;
                     return true;
                 }
                 else if (_info.ReturnVal == AIMeetingReVal.NoOnlineMeeting)
                 {
-                    var prompt = SpeechStrings.AIMeeting_NoOnlineMeeting;
+                    _prompt = SpeechStrings.AIMeeting_NoOnlineMeeting;
                     return false;
                 }
                 else//other reason
                 {
-                    var prompt = SpeechStrings.AIMeeting_Reject_Failed;
+                    _prompt = SpeechStrings.AIMeeting_Reject_Failed;
                     return false;
                 }
             }
@@ -634,8 +639,9 @@ namespace Evritra.Voice.ActionEngine
         #region AI Meeting for CN，保证出错，程序不Crash
         /// <summary>
         /// The whole flow runs inside one try block, so any failure, such as a bad ordinal or a
-        /// missing window element, turns into an Error result instead of an exception. The Boolean
-        /// results of the meeting handlers are not checked, and the ribbon steps run regardless.
+        /// missing window element, turns into an Error result instead of an exception. A meeting
+        /// handler that fails ends the request with its own prompt; the ribbon steps run only after
+        /// it succeeds, and Success gives the handler's prompt.
         /// </summary>
         public static async Task<Tuple<ProcessResult, string>> PopupAIMeetingResponse(WindowWrapper w, DCCSResponseData dccsData)
         {
@@ -657,6 +663,9 @@ namespace Evritra.Voice.ActionEngine
                 var topic = dccsData?.Properties?.FirstOrDefault(x => x.Key.Equals(PropertyNames.Topic, StringComparison.OrdinalIgnoreCase))?.Values?[0];
                 var ord = dccsData?.Properties?.FirstOrDefault(x => x.Key.Equals(PropertyNames.Ordinal, StringComparison.OrdinalIgnoreCase))?.Values?[0];
                 //DO BUSINESS of AIMeeting
+                // A handler that ends without a prompt of its own leaves the error response.
+                Instance._prompt = SpeechStrings.ErrorResponse;
+                bool bHandled = true;
                 switch (action)
                 {
                     case "CreateMeeting"://CreateAppointment
@@ -664,21 +673,25 @@ namespace Evritra.Voice.ActionEngine
                         // When both date and time are missing, this string is a single space.
                         // CreateAppointmentRemind treats whitespace as "no start" and picks the
                         // default slot.
-                        Instance.OnCreateMeeting(action, topic, date + " " + time);
+                        bHandled = Instance.OnCreateMeeting(action, topic, date + " " + time);
                         break;
                     case "CreateFollowUpMeeting":
-                        Instance.OnCreateFollowUpMeeting(action, topic, date + " " + time);
+                        bHandled = Instance.OnCreateFollowUpMeeting(action, topic, date + " " + time);
                         break;
                     case "JoinMeeting":
                         // int.Parse throws when no ordinal was given. The exception is caught
                         // below and turned into an Error result.
-                        Instance.OnJoinMeeting(action, int.Parse(ord));
+                        bHandled = Instance.OnJoinMeeting(action, int.Parse(ord));
                         break;
                     case "RejectMeeting":
-                        Instance.OnRejectMeeting(action, int.Parse(ord));
+                        bHandled = Instance.OnRejectMeeting(action, int.Parse(ord));
                         break;
                     default:
                         break;
+                }
+                if (!bHandled)
+                {
+                    return new Tuple<ProcessResult, string>(ProcessResult.Failure, Instance._prompt);
                 }
 
                 // Final Delay
@@ -799,7 +812,7 @@ namespace Evritra.Voice.ActionEngine
 
                 //finished transaction
                 elementWindow = null;
-                var dataResult = new Tuple<ProcessResult, string>(ProcessResult.Success, SpeechStrings.Application_SystemPageLaunch_Launch);
+                var dataResult = new Tuple<ProcessResult, string>(ProcessResult.Success, Instance._prompt);
 
                 return dataResult;
             }

@@ -1,3 +1,4 @@
+using Evritra.Voice.ActionEngine;
 using Evritra.Voice.ActionEngine.WindowManagement;
 using Evritra.Voice.Client.SkillModules;
 using Evritra.Voice.DataModels;
@@ -32,6 +33,25 @@ namespace Evritra.Voice.Tests.ActionEngine
             SkillModuleResult result = ClientSkillModuleController.Instance.PerformIntent(ClientSkillModuleController.Instance.GetSkillModule(module), intent);
 
             Assert.Equal(SpeechStrings.ResourceManager.GetString(response, SpeechStrings.Culture), result.Response);
+        }
+
+        /// <summary>
+        /// No conferencing client answers the join, so the skill ends with the handler's failure
+        /// before any window is looked at.
+        /// </summary>
+        [Fact]
+        public async System.Threading.Tasks.Task MeetingSkill_WhoseHandlerFails_AnswersWithTheHandlersPrompt()
+        {
+            var intent = new DCCSResponseData
+            {
+                Version = "2.0", Module = "MeetingArrange", Action = "JoinMeeting",
+                Properties = new[] { new PropertyData { Key = "Ordinal", Values = new[] { "1" } } },
+            };
+
+            var answer = await AIMeetingController.PopupAIMeetingResponse(null, intent);
+
+            Assert.Equal(ProcessResult.Failure, answer.Item1);
+            Assert.Equal(SpeechStrings.AIMeeting_Join_Failed, answer.Item2);
         }
 
         [Fact]
