@@ -262,8 +262,8 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
         /// <summary>
         /// The path depends on the Lync status. Unregistered builds a full meeting with attendees
         /// and a subject. OtherState builds a meeting with times only. Any other status creates no
-        /// item and returns false, but DoClickElement still runs. startDT and endDT are defaulted
-        /// separately, so a given start with no end still takes its end from the current time.
+        /// item and returns false, but DoClickElement still runs. A missing end is one hour after
+        /// the start, given or defaulted.
         /// </summary>
         public bool CreateFollowUpMeetingRemind(string strAttendees = null, string strOrgnizer = null, string strSubject = null, string startDT = null, string endDT = null)
         {
@@ -310,11 +310,11 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                     if (String.IsNullOrEmpty(endDT))
                     {
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).AddHours(1).ToString("g");
+                            endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(2).ToString("g");
+                                endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                         }
                     }
                     oAppt.End = Convert.ToDateTime(endDT);//会议结束时间
@@ -347,11 +347,11 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                     if (String.IsNullOrEmpty(endDT))
                     {
                         if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                            endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 30, 0).AddHours(1).ToString("g");
+                            endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                         else
                         {
                             if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                endDT = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, 0, 0).AddHours(2).ToString("g");
+                                endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                         }
                     }
                     oAppt.End = Convert.ToDateTime(endDT);//会议结束时间
