@@ -33,7 +33,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Translator
         public Action<TranslateDisplayMode> DisplayTypeChangedEvent;
         private List<TranslationTemp> _translateTempItems = new List<TranslationTemp>();
         private object _lock = new object();
-        private bool _isMicrophoneOn;
+        // Unknown (null) until the main client reports the microphone's state.
+        private bool? _isMicrophoneOn;
         public string SaveTranslateFilePath = "";
         private AutoResetEvent _autoEvent = new AutoResetEvent(false);
         public bool IsTapLanguageElement = false;
@@ -243,10 +244,10 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Translator
                 _isCheckMic = value;
                 if (_isCheckMic)
                 {
-                    // Checking the box turns the microphone on when it is muted, and makes the
-                    // input both microphone and speaker. Unchecking leaves the microphone as it is
-                    // and uses the speaker only.
-                    if (!_isMicrophoneOn)
+                    // Checking the box turns the microphone on when it is known to be muted, and
+                    // makes the input both microphone and speaker. Unchecking leaves the microphone
+                    // as it is and uses the speaker only.
+                    if (_isMicrophoneOn == false)
                     {
                         ViewModelManager.Instance.SwitchMicrophoneStatus();
                     }
@@ -876,7 +877,7 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Translator
             }
             // A checked box with a muted microphone turns the microphone on before either start or
             // stop.
-            if (IsCheckMic && !_isMicrophoneOn)
+            if (IsCheckMic && _isMicrophoneOn == false)
             {
                 ViewModelManager.Instance.SwitchMicrophoneStatus();
             }
@@ -1293,7 +1294,8 @@ namespace Evritra.Voice.VoiceViewModel.ViewModel.Translator
         {
             string inputSourceType = WindowStateManager.Instance.InputSourceType;
             // Only an explicit "Speaker" starts with the microphone unchecked. "Both", "Mic" and
-            // unknown or missing values all check it, which may switch the microphone on.
+            // unknown or missing values all check it; the microphone's state is not known yet, so
+            // it is not switched.
             switch (inputSourceType)
             {
                 case "Both":
