@@ -58,5 +58,14 @@ namespace Evritra.Voice.Tests.Common
             Assert.Equal(int.MinValue, extracted);
             Assert.Throws<System.ArgumentNullException>(() => ValueHelper.ExtractNumericalValue(new DCCSResponseData(), out _, out _));
         }
+
+        /// <summary>
+        /// Uninstall tracking hands its event on at once: no box waits for a click first.
+        /// </summary>
+        [Fact]
+        public void UninstallTracking_ReturnsWithoutShowingABox()
+        {
+            Assert.Null(Record.Exception(() => Evritra.Voice.Common.LUDP.QUATAVIKLudp.Instance.Uninstall()));
+        }
     }
 }

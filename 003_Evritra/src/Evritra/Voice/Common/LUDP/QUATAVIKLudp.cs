@@ -1035,9 +1035,6 @@ namespace Evritra.Voice.Common.LUDP
 
         public void Uninstall()
         {
-            // This shows a modal box, which blocks the calling thread until it is dismissed. Only
-            // after that is the event tracked.
-            MessageBox.Show("Uninstall");
             List<Tuple<string, string>> ldata = this.GetLudpInfo();
 
             LudpWapper.Instance.Track("Uninstall", "Display", ldata);
