@@ -308,15 +308,7 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                     }
                     oAppt.Start = Convert.ToDateTime(startDT);//会议开始时间
                     if (String.IsNullOrEmpty(endDT))
-                    {
-                        if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                            endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
-                        else
-                        {
-                            if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
-                        }
-                    }
+                        endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                     oAppt.End = Convert.ToDateTime(endDT);//会议结束时间
                     oAppt.ReminderSet = true;
                     oAppt.ReminderMinutesBeforeStart = 0;//会议开始时提醒
@@ -345,15 +337,7 @@ namespace Evritra.Voice.VoiceModuleClient.Module.AIMeeting
                     }
                     oAppt.Start = Convert.ToDateTime(startDT);//会议开始时间
                     if (String.IsNullOrEmpty(endDT))
-                    {
-                        if (DateTime.Now.Minute >= 0 && DateTime.Now.Minute < 30)
-                            endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
-                        else
-                        {
-                            if (DateTime.Now.Minute >= 30 && DateTime.Now.Minute <= 59)
-                                endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
-                        }
-                    }
+                        endDT = Convert.ToDateTime(startDT).AddHours(1).ToString("g");
                     oAppt.End = Convert.ToDateTime(endDT);//会议结束时间
                     oAppt.ReminderSet = true;
                     oAppt.ReminderMinutesBeforeStart = 0;//会议开始时提醒
